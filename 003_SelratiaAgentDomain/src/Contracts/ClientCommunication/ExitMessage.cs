@@ -1,0 +1,6 @@
+namespace Selratia.Agent.Domain.Contracts.ClientCommunication
+{
+    public record ExitMessage : Message
+    {
+    }
+}

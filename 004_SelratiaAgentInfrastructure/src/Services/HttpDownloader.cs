@@ -1,0 +1,91 @@
+using System.ComponentModel;
+using System.Text.Json;
+using Selratia.Agent.Application.Common;
+using Selratia.Agent.Application.Common.Interfaces;
+using Downloader;
+
+namespace Selratia.Agent.Infrastructure.Services;
+
+public class HttpDownloader: IDownloader
+{
+    Exception _exception;
+
+
+    public async Task Download(string sourceUrl, string destFileName, RetryPolicy retryPolicy, CancellationToken cancellationToken = default)
+    {
+
+        // Retry count and per-attempt timeout both come from the retry policy, so a zero delay
+        // gives a zero timeout.
+        var config = new DownloadConfiguration()
+        {
+            MaxTryAgainOnFailover = retryPolicy.MaxAttempts,
+            Timeout = (int)retryPolicy.Delay.TotalMilliseconds
+        };
+
+        
+        using (var _downloadService = new DownloadService(config))
+        {
+             _downloadService.DownloadFileCompleted += OnDownloadFileCompleted;
+             _downloadService.DownloadStarted += OnDownloadStarted;
+
+            var file =new FileInfo(destFileName);
+            // Progress is kept as "DownloadPackage" beside the destination file, so two downloads
+            // into one directory share this one progress file.
+            var packageFile = new FileInfo(Path.Combine(file.DirectoryName, "DownloadPackage"));
+            // Resume only when both the partial file and its saved progress exist; otherwise start
+            // a fresh download to the destination.
+            if(file.Exists && packageFile.Exists)
+            {
+                await using( var packageStream = packageFile.OpenRead())
+                {
+                    _downloadService.Package = await JsonSerializer.DeserializeAsync<Downloader.DownloadPackage>(packageStream, cancellationToken: cancellationToken);
+                }
+                await _downloadService.DownloadFileTaskAsync(_downloadService.Package, sourceUrl, cancellationToken);
+            }
+            else
+            {
+                await _downloadService.DownloadFileTaskAsync(sourceUrl, destFileName, cancellationToken);
+            }
+            
+            // Progress is saved only when the server supports range requests and some bytes
+            // arrived, since otherwise a resume could not continue from it.
+            if(_downloadService.IsCancelled && _downloadService.Package.IsSupportDownloadInRange && _downloadService.Package.ReceivedBytesSize > 0)
+            {
+                await using(var packageStream = File.Create(Path.Combine(file.DirectoryName, "DownloadPackage")))
+                {
+                    await JsonSerializer.SerializeAsync(packageStream, _downloadService.Package, cancellationToken: cancellationToken);
+                }
+            }
+
+            if (_downloadService.Status == DownloadStatus.Completed)
+            {
+                packageFile.Delete();
+            }
+            else
+            {
+                // The error comes from the completion handler; any status other than Completed is
+                // rethrown here.
+                throw _exception;
+            }
+        }
+    }
+
+    public event EventHandler<Selratia.Agent.Application.Common.Interfaces.DownloadStartedEventArgs> DownloadStarted;
+
+
+    private void OnDownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
+    {
+        _exception = e.Error; 
+    }
+
+    /// <summary>
+    /// Re-raises the library event as the application's own event type with file name and total
+    /// size.
+    /// </summary>
+    private void OnDownloadStarted(object sender, Downloader.DownloadStartedEventArgs e)
+    {
+        DownloadStarted?.Invoke(sender, new Selratia.Agent.Application.Common.Interfaces.DownloadStartedEventArgs(e.FileName, e.TotalBytesToReceive));
+    }
+
+    
+}
