@@ -25,5 +25,15 @@ namespace Selratia.Agent.Domain.Enums
         /// Отклонен
         /// </summary>
         Rejected = 3,
+
+        /// <summary>
+        /// Не найден на сервере
+        /// </summary>
+        NotFound = 4,
+
+        /// <summary>
+        /// Ожидает удаления
+        /// </summary>
+        WaitDelete = 5,
     }
 }
