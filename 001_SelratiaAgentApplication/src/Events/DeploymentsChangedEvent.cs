@@ -1,5 +1,4 @@
 using Selratia.Agent.Domain.Common;
-using Selratia.Agent.Domain.Contracts.PackageDeployment;
 using Selratia.Agent.Domain.Entities;
 using System;
 

@@ -5,10 +5,10 @@ namespace Selratia.Agent.Application.Events;
 
 public class PackageDetectionStatusChangedEvent : BaseEvent
 {
-    public PackageDetectionStatusChangedEvent(Package item)
+    public PackageDetectionStatusChangedEvent(Domain.Entities.Package item)
     {
         Item = item;
     }
 
-    public Package Item { get; }
+    public Domain.Entities.Package Item { get; }
 }

@@ -20,7 +20,7 @@ namespace Selratia.Agent.Application.InstallProcess
     /// <summary>
     /// Base installer: registers the agent, waits for approval, then runs ConfigureSteps in list
     /// order, reporting each status to the server and to local settings. A run that already reached
-    /// Completed does nothing.
+    /// Success does nothing.
     /// </summary>
     public abstract class InstallProcess
     {
@@ -105,22 +105,22 @@ namespace Selratia.Agent.Application.InstallProcess
             // Lets an interrupted install resume: registration state and configuration status are
             // read back from _registration, so a restart skips the registration steps already
             // done.
-            if (_registration.ConfigurationStatus != ConfigurationStatus.Completed)
+            if (_registration.ConfigurationStatus != ConfigurationStatus.Success)
             {
-                // Registered or any other status falls through, and configuration starts at once.
+                // Accepted or any other status falls through, and configuration starts at once.
                 switch (_registration.RegistrationStatus)
                 {
-                    case RegistrationStatus.NeedRegister:
+                    case RegistrationStatus.None:
                         await Register(registerParams, cancellationToken);
                         break;
-                    case RegistrationStatus.WaitingRegistration:
+                    case RegistrationStatus.Pending:
                         await WaitRegistration(registerParams, cancellationToken);
                         break;
                 }
 
                 // A failed earlier run is restarted from the first step; steps are not skipped
                 // individually.
-                await UpdateConfigurationStatus(ConfigurationStatus.Processing);
+                await UpdateConfigurationStatus(ConfigurationStatus.InProgress);
 
                 _logger.LogInformation("Конфигурация агента...");
                 foreach ((Func<CancellationToken, Task> step, string stepName) in ConfigureSteps)
@@ -135,13 +135,13 @@ namespace Selratia.Agent.Application.InstallProcess
                         _logger.LogError(ex, $"При конфигурации агента произошла ошибка. Этап: {stepName}.");
                         // The full exception text, including the stack trace, goes into the
                         // description sent to the server and saved locally.
-                        await UpdateConfigurationStatus(ConfigurationStatus.Error, $"Ошибка конфигурации. Этап: {stepName}. Детали: {ex}");
-                        // Rethrown after recording Error, so the steps after the failed one never
-                        // run and Completed is never set.
+                        await UpdateConfigurationStatus(ConfigurationStatus.Failed, $"Ошибка конфигурации. Этап: {stepName}. Детали: {ex}");
+                        // Rethrown after recording Failed, so the steps after the failed one never
+                        // run and Success is never set.
                         throw;
                     }
                 }
-                await UpdateConfigurationStatus(ConfigurationStatus.Completed);
+                await UpdateConfigurationStatus(ConfigurationStatus.Success);
             }
         }
 
@@ -152,7 +152,7 @@ namespace Selratia.Agent.Application.InstallProcess
 
             // A server that does not accept the agent immediately leaves it pending; the id and
             // secret are still stored so polling can continue after a restart.
-            RegistrationStatus registrationStatus = r.Accepted ? RegistrationStatus.Registered : RegistrationStatus.WaitingRegistration;
+            RegistrationStatus registrationStatus = r.Accepted ? RegistrationStatus.Accepted : RegistrationStatus.Pending;
             AppSetting appSetting = await _dbContext.AppSettings.FirstAsync(cancellationToken);
             appSetting.AgentId = r.AgentId;
             appSetting.AgentSecret = r.Secret;
@@ -161,11 +161,11 @@ namespace Selratia.Agent.Application.InstallProcess
             _registration.Id = appSetting.AgentId;
             _registration.Secret = appSetting.AgentSecret;
             _registration.RegistrationStatus = appSetting.RegistrationStatus;
-            // Invoked with WaitingRegistration here, and then again with Registered once approval
+            // Invoked with Pending here, and then again with Accepted once approval
             // arrives.
             await Registered(registrationStatus);
 
-            if (registrationStatus == RegistrationStatus.WaitingRegistration)
+            if (registrationStatus == RegistrationStatus.Pending)
             {
                 await WaitRegistration(registerParams, cancellationToken);
             }
@@ -184,7 +184,7 @@ namespace Selratia.Agent.Application.InstallProcess
                 if (r)
                 {
                     AppSetting appSetting = await _dbContext.AppSettings.FirstAsync(cancellationToken);
-                    appSetting.RegistrationStatus = RegistrationStatus.Registered;
+                    appSetting.RegistrationStatus = RegistrationStatus.Accepted;
                     await _dbContext.SaveChangesAsync(cancellationToken);
                     _registration.RegistrationStatus = appSetting.RegistrationStatus;
                     break;
@@ -192,7 +192,7 @@ namespace Selratia.Agent.Application.InstallProcess
                 await Task.Delay(_options.DelayRetryRegistrationResultRequest, cancellationToken);
             }
 
-            await Registered(RegistrationStatus.Registered);
+            await Registered(RegistrationStatus.Accepted);
         }
 
         /// <summary>

@@ -7,15 +7,10 @@ using Ardalis.Result;
 
 using Selratia.Agent.Application.Common.Interfaces;
 using Selratia.Agent.Application.Common.Interfaces.DeploymentService;
-using Selratia.Agent.Application.Common.Interfaces.EventLoggerService;
 using Selratia.Agent.Application.Common.Interfaces.InstallerService;
-using Selratia.Agent.Application.DeploymentsScheduler.Deployments.GetDeploymentsGroupsNotifications;
-using Selratia.Agent.Application.LocalInventory.Queries.GetLocalInventory;
 using Selratia.Agent.Domain.Contracts.ClientCommunication;
 using Selratia.Agent.Domain.Enums;
 using Selratia.Agent.Domain.Events;
-using Selratia.SignalR.Common.Extensions;
-using Selratia.Agent.Domain.Constants;
 
 using MediatR;
 
@@ -396,8 +391,8 @@ public partial class DeploymentsScheduler
     }
 
     /// <summary>
-    /// An on-demand deployment must have started. It is either Enabled and before its deadline, or
-    /// Soon and before its stop time. When both kinds match, the higher Availability value is
+    /// An on-demand deployment must have started. It is either Mandatory and before its deadline, or
+    /// Available and before its stop time. When both kinds match, the higher Availability value is
     /// taken. Returns null when none match.
     /// </summary>
     private async Task<Deployment?> GetAvailableDeployment(int packageId, DeploymentAction action)
@@ -409,8 +404,8 @@ public partial class DeploymentsScheduler
             .Where(d => d.PackageId == packageId
                 && d.Action == action
                 && d.StartAt < now
-                && ((d.Availability == DeploymentAvailability.Enabled && d.DeadlineAt > now)
-                    || (d.Availability == DeploymentAvailability.Soon && (d.StopAt == null || d.StopAt > now))))
+                && ((d.Availability == DeploymentAvailability.Mandatory && d.DeadlineAt > now)
+                    || (d.Availability == DeploymentAvailability.Available && (d.StopAt == null || d.StopAt > now))))
             .OrderByDescending(d => d.Availability)
             .Select(d => new Deployment
             (

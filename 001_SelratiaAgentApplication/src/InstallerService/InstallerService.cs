@@ -130,7 +130,7 @@ public abstract class InstallerService<TInstallCommand, TUninstallCommand>
             if (installInfo.DetectionMethod is not null)
             {
                 var detect = await PackageDetect(packageId, installInfo.DetectionMethod);
-                if (detect == PackageDetectionStatus.Error)
+                if (detect == PackageDetectionStatus.Failed)
                 {
                     result.SetError("Не удалось определить установленность пакета.");
                 }
@@ -210,11 +210,11 @@ public abstract class InstallerService<TInstallCommand, TUninstallCommand>
             }
 
             var uninstallInfo = rUninstallInfo.Value;
-            result.PackageType = PackageType.Executable;
+            result.PackageType = PackageType.Application;
             result.PackageName = uninstallInfo.Name;
 
             var detect = await PackageDetect(packageId, uninstallInfo.DetectionMethod);
-            if (detect == PackageDetectionStatus.Error)
+            if (detect == PackageDetectionStatus.Failed)
             {
                 result.SetError("Не удалось определить установленность пакета.");
             }
@@ -241,7 +241,7 @@ public abstract class InstallerService<TInstallCommand, TUninstallCommand>
                 if (result.IsSuccess)
                 {
                     detect = await PackageDetect(packageId, uninstallInfo.DetectionMethod);
-                    if (detect == PackageDetectionStatus.Error)
+                    if (detect == PackageDetectionStatus.Failed)
                     {
                         result.SetError("Не удалось определить установленность пакета.");
                     }

@@ -50,7 +50,7 @@ public class WindowsInstallerService(ILogger<WindowsInstallerService> logger,
 
         if (!result.IsSuccess)
         {
-            return result.Map<Common.CommandResult>(null);
+            return result.Map<string, Common.CommandResult>(null!);
         }
 
         using var cts = new CancellationTokenSource(TimeSpan.FromMinutes(timeout));
@@ -69,7 +69,7 @@ public class WindowsInstallerService(ILogger<WindowsInstallerService> logger,
                 arguments = $"{actionArg} \"{path}\" {arguments}";
                 path = "msiexec.exe";
             }
-            var commandResult = await _commandService.ExecuteAsync(path, arguments, workingDirectory: result, cancellationToken: linkedCts.Token);
+            var commandResult = await _commandService.ExecuteAsync(path, arguments, workingDirPath: result, cancellationToken: linkedCts.Token);
 
             await Task.Delay(_options.DelayWindowsPostInstall, cancellationToken);
 

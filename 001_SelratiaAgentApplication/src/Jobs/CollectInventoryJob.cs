@@ -1,5 +1,6 @@
 using Selratia.Agent.Application.Inventory.Commands.CollectInventory;
 using Quartz;
+using Ardalis.GuardClauses;
 
 namespace Selratia.Agent.Application.Jobs;
 

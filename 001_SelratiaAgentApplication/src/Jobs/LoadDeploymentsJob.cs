@@ -61,14 +61,14 @@ public class LoadDeploymentsJob : IJob
 
                 // Captured before the save, because SaveChangesAsync resets the modified state.
                 // The filter keeps only entities whose Id is 0.
-                Package[] detectionStatusChanges = _dbContext
-                    .GetChangedEntities<Package>(e => e.Property(p => p.DetectionStatus).IsModified && e.Entity.Id == 0)
+                Domain.Entities.Package[] detectionStatusChanges = _dbContext
+                    .GetChangedEntities<Domain.Entities.Package>(e => e.Property(p => p.DetectionStatus).IsModified && e.Entity.Id == 0)
                     .ToArray();
 
                 await _dbContext.SaveChangesAsync(ct);
                 await _publisher.Publish(new DeploymentsChangedEvent(DateTime.UtcNow));
 
-                foreach (Package p in detectionStatusChanges)
+                foreach (Domain.Entities.Package p in detectionStatusChanges)
                 {
                     await _publisher.Publish(new PackageDetectionStatusChangedEvent(p));
                 }

@@ -18,7 +18,7 @@ namespace Selratia.Agent.Application.Common.Interfaces
 	{
 		DbSet<AppSetting> AppSettings { get; }
 		DbSet<Deployment> Deployments { get; }
-		DbSet<Package> Packages { get; }
+		DbSet<Domain.Entities.Package> Packages { get; }
 		public DbSet<AppPackage> AppPackages { get; }
 
 		DatabaseFacade Database { get; }

@@ -4,11 +4,6 @@ using System.Threading.Tasks;
 
 namespace Selratia.Agent.Application.Common.Interfaces;
 
-/// <summary>
-/// ExitCode is nullable, so a result can carry output without any exit code.
-/// </summary>
-public record CommandResult(int? ExitCode, string Output, string ErrorOutput);
-
 public interface ICommandService
 {
 	/// <summary>
@@ -19,9 +14,10 @@ public interface ICommandService
 
 	/// <summary>
 	/// Runs a target file with optional credentials; resultValidation asks the implementation to
-	/// check the result.
+	/// check the result. runAsSudo runs it through sudo when the agent is not root; deleteFile
+	/// removes the target file once it has run.
 	/// </summary>
 	Task<CommandResult> ExecuteAsync(string targetFilePath, string arguments = null, ICredentials credentials = null,
 		string workingDirPath = null, bool resultValidation = false, TimeSpan? timeout = null,
-		CancellationToken cancellationToken = default);
+		CancellationToken cancellationToken = default, bool runAsSudo = false, bool deleteFile = false);
 }

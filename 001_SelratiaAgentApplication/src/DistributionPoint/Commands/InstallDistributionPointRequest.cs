@@ -94,7 +94,7 @@ public class InstallDistributionPointHandler : IRequestHandler<InstallDistributi
             // Выполним скрипт
             _logger.LogInformation("Выполнение скрипта установки...");
             var result = await _commandService.ExecuteAsync(
-                path: "bash",
+                targetFilePath: "bash",
                 arguments: $"{scriptInstallFile} {request.Port} {request.Secret} {request.DistributionPointId} {request.ApiAddress}",
                 cancellationToken: cancellationToken);
 

@@ -8,10 +8,10 @@ public abstract record InstallerPackageResult(int PackageId)
     /// </summary>
     public PackageDeploymentStatus Status { get; private set; }
     /// <summary>
-    /// Only Error counts as failure, so NotFound and Installed (already present) still report
+    /// Only Fail counts as failure, so NotFound and AlreadyInstalled still report
     /// success.
     /// </summary>
-    public bool IsSuccess => Status != PackageDeploymentStatus.Error;
+    public bool IsSuccess => Status != PackageDeploymentStatus.Fail;
     public PackageType PackageType { get; set; }
     public string PackageName { get; set; } = default!;
     public string? Error { get; private set; }
@@ -26,7 +26,7 @@ public abstract record InstallerPackageResult(int PackageId)
     }
     public void AlreadyInstalled()
     {
-        Status = PackageDeploymentStatus.Installed;
+        Status = PackageDeploymentStatus.AlreadyInstalled;
         End();
     }
 
@@ -40,18 +40,18 @@ public abstract record InstallerPackageResult(int PackageId)
     }
     public void SetError(string error)
     {
-        Status = PackageDeploymentStatus.Error;
+        Status = PackageDeploymentStatus.Fail;
         Error = error;
         End();
     }
 
     public void SetCommandResult(CommandResult result, bool checkError = false)
     {
-        // A nonzero exit code always means Error; with checkError set, any text on standard error
+        // A nonzero exit code always means Fail; with checkError set, any text on standard error
         // also fails a run that exited 0.
         Status = 
             result.ExitCode != 0 || (checkError && result.StandardError.Length > 0)
-            ? PackageDeploymentStatus.Error
+            ? PackageDeploymentStatus.Fail
             : PackageDeploymentStatus.Success;
         // Unlike SetError, this leaves EndTime unchanged, so the caller must call End afterwards.
         CommandResult = result;

@@ -1,7 +1,6 @@
 namespace Selratia.Agent.Application.Deployments.Commands.EvaluateDeployment;
 
 using Ardalis.GuardClauses;
-using Domain.Repositories;
 using InstallerService;
 using MediatR;
 using Microsoft.Extensions.Logging;

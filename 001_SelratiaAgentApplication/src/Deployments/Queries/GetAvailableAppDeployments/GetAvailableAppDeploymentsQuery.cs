@@ -31,7 +31,7 @@ public class GetAvailableDeploymentsQueryHandler : IRequestHandler<GetAvailableA
 
         var deployments = await _dbContext.Deployments
             .Where(d => d.Package.Type == PackageType.Application && d.StartAt < now && (d.StopAt == null || d.StopAt > now) &&
-            ((d.Availability == DeploymentAvailability.Required && d.DeadlineAt > now) || d.Availability == DeploymentAvailability.Optional))
+            ((d.Availability == DeploymentAvailability.Mandatory && d.DeadlineAt > now) || d.Availability == DeploymentAvailability.Available))
             .ProjectTo<GetAvailableAppDeploymentsQueryResponse.Deployment>(_mapper.ConfigurationProvider)
             .ToArrayAsync(cancellationToken);
 

@@ -27,12 +27,12 @@ public class GetAvailableScriptDeploymentsQueryHandler : IRequestHandler<GetAvai
         // instant.
         var now = DateTime.UtcNow;
 
-        // Active means started, not yet stopped (a null StopAt never stops), and either Optional
-        // or Required with its deadline still ahead. Comparisons are strict, so a deployment whose
+        // Active means started, not yet stopped (a null StopAt never stops), and either Available
+        // or Mandatory with its deadline still ahead. Comparisons are strict, so a deployment whose
         // StartAt equals now is left out until the next query.
         var deployments = await _dbContext.Deployments
             .Where(d => d.Package.Type == PackageType.Script && d.StartAt < now && (d.StopAt == null || d.StopAt > now) && 
-            ((d.Availability == DeploymentAvailability.Required && d.DeadlineAt > now) || d.Availability == DeploymentAvailability.Optional))
+            ((d.Availability == DeploymentAvailability.Mandatory && d.DeadlineAt > now) || d.Availability == DeploymentAvailability.Available))
             .ProjectTo<GetAvailableScriptDeploymentsQueryResponse.Deployment>(_mapper.ConfigurationProvider)
             .ToArrayAsync(cancellationToken);
 

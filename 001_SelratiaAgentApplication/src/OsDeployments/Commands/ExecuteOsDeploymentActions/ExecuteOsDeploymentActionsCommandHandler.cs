@@ -82,7 +82,7 @@ public class ExecuteOsDeploymentActionsCommandHandler : IRequestHandler<ExecuteO
                                 command.Arguments,
                                 credentials,
                                 deleteFile: false,
-                                ct: cancellationToken);
+                                cancellationToken: cancellationToken);
                             actionResult = new
                             {
                                 Type = "Command",

@@ -1,0 +1,62 @@
+using System.Reactive.Linq;
+using Microsoft.Extensions.DependencyInjection;
+using Selratia.Agent.Application.Common.Interfaces.MaintanenceWindowService;
+using Selratia.Agent.Application.InstallerService;
+
+namespace Selratia.Agent.Tests.Application;
+
+public class MaintenanceWindowTests
+{
+    private static readonly DateTimeOffset Day = new(2026, 12, 14, 0, 0, 0, TimeSpan.Zero);
+
+    [Fact]
+    public void GetNextPeriod_WithoutRecurrence_IsTheWindowUntilItEnds()
+    {
+        var window = new MaintenanceWindow(new DateOnly(2026, 12, 14), new TimeOnly(22, 0), 120, true, null);
+
+        Assert.Equal(new MaintenancePeriod(Day.AddHours(22), Day.AddHours(24)), window.GetNextPeriod(Day.AddHours(10)));
+        Assert.Equal(new MaintenancePeriod(Day.AddHours(22), Day.AddHours(24)), window.GetNextPeriod(Day.AddHours(23)));
+        Assert.Null(window.GetNextPeriod(Day.AddHours(24)));
+    }
+
+    [Fact]
+    public void GetNextPeriod_WithRecurrence_TakesTheRunningOrNextOccurrence()
+    {
+        var window = new MaintenanceWindow(new DateOnly(2026, 12, 1), new TimeOnly(22, 0), 120, true, "* * * ? * MON-FRI");
+
+        // Monday the 14th: the evening window of that day, also while it runs; after it, Tuesday's.
+        Assert.Equal(new MaintenancePeriod(Day.AddHours(22), Day.AddHours(24)), window.GetNextPeriod(Day.AddHours(10)));
+        Assert.Equal(new MaintenancePeriod(Day.AddHours(22), Day.AddHours(24)), window.GetNextPeriod(Day.AddHours(23)));
+        Assert.Equal(new MaintenancePeriod(Day.AddHours(46), Day.AddHours(48)), window.GetNextPeriod(Day.AddHours(24)));
+        // Nothing recurs before the effective date.
+        Assert.Equal(new DateTimeOffset(2026, 12, 1, 22, 0, 0, TimeSpan.Zero), window.GetNextPeriod(Day.AddMonths(-2))!.Begin);
+    }
+
+    [Theory]
+    [InlineData(-30, 60, -10, 120, -10, 110)]   // both begun: the one ending last
+    [InlineData(30, 60, 90, 60, 30, 90)]        // none begun: the earliest
+    [InlineData(-30, 60, 10, 600, -30, 30)]     // a begun one before an upcoming one
+    public async Task Scheduler_ChoosesAmongThePeriods(int begin1, int length1, int begin2, int length2, int expectedBegin, int expectedEnd)
+    {
+        var now = DateTimeOffset.UtcNow;
+        var server = new FakeServer();
+        server.MaintenanceWindows.AddRange(new[] { (begin1, length1), (begin2, length2) }.Select(w =>
+        {
+            var start = now.AddMinutes(w.Item1);
+            return new GetMaintenanceWindowsResult.MaintenanceWindow
+            {
+                EffectiveDate = DateOnly.FromDateTime(start.UtcDateTime),
+                Start = TimeOnly.FromDateTime(start.UtcDateTime),
+                DurationMin = w.Item2,
+                IsGMT = true
+            };
+        }));
+        var scheduler = ApplicationServices.Build(s => server.Register(s)).GetRequiredService<MaintenanceWindowsScheduler>();
+
+        await scheduler.Init(default);
+
+        var period = await scheduler.MaintenancePeriod.FirstAsync();
+        Assert.Equal(expectedBegin, (period.Begin - now).TotalMinutes, 0.02);
+        Assert.Equal(expectedEnd, (period.End - now).TotalMinutes, 0.02);
+    }
+}
