@@ -1,4 +1,3 @@
-using System.Text.Json;
 using Ardalis.Result;
 using Microsoft.Extensions.DependencyInjection;
 using Selratia.Agent.Application.Common;
@@ -11,6 +10,7 @@ using Selratia.Agent.Application.Common.Interfaces.MaintanenceWindowService;
 using Selratia.Agent.Application.Common.Interfaces.OsDeploymentService;
 using Selratia.Agent.Application.Common.Interfaces.PackageService;
 using Selratia.Agent.Application.Common.Interfaces.PlatformService;
+using Selratia.Agent.Domain.Contracts.ClientCommunication;
 using Selratia.Agent.Domain.Entities.Packages;
 using Selratia.Agent.Domain.Enums;
 using Secrets.VaultService.Interfaces;
@@ -18,12 +18,15 @@ using Secrets.VaultService.Interfaces;
 namespace Selratia.Agent.Tests;
 
 /// <summary>
-/// Runs nothing: answers each command line with the exit code set for it (0 otherwise) after
-/// Duration, and records what was asked.
+/// The computer: runs nothing, answers each command line with the exit code set for it (0
+/// otherwise) after Duration and records it. "install NAME=..." and "remove NAME" change what is
+/// installed, unless the name is in Ignored; detection reads the installed names.
 /// </summary>
-public class FakeCommandService : ICommandService
+public class FakeCommandService : ICommandService, IPackageDetectionService
 {
     public Dictionary<string, int> ExitCodes { get; } = new();
+    public HashSet<string> Installed { get; } = new();
+    public HashSet<string> Ignored { get; } = new();
     public TimeSpan Duration { get; set; }
     public List<string> Calls { get; } = new();
 
@@ -35,9 +38,18 @@ public class FakeCommandService : ICommandService
         CancellationToken cancellationToken = default, bool runAsSudo = false, bool deleteFile = false)
         => Run(string.IsNullOrEmpty(arguments) ? targetFilePath : $"{targetFilePath} {arguments}");
 
+    public Task<PackageDetectionStatus> Detect(DetectionMethod detectionMethod)
+        => Task.FromResult(Installed.Contains(((DetectionMethodRepository)detectionMethod).Name)
+            ? PackageDetectionStatus.Installed : PackageDetectionStatus.NotInstalled);
+
     private async Task<CommandResult> Run(string line)
     {
         Calls.Add(line);
+        var words = line.Split(' ', '=');
+        if (words.Length > 1 && !Ignored.Contains(words[1]) && ExitCodes.GetValueOrDefault(line) == 0)
+        {
+            _ = words[0] switch { "install" => Installed.Add(words[1]), "remove" => Installed.Remove(words[1]), _ => false };
+        }
         var start = DateTimeOffset.UtcNow;
         await Task.Delay(Duration);
         return new CommandResult(ExitCodes.GetValueOrDefault(line), $"out of {line}", "", start, DateTimeOffset.UtcNow);
@@ -49,7 +61,7 @@ public class FakeCommandService : ICommandService
 /// from what the test sets and recording what it is sent.
 /// </summary>
 public class FakeServer : IAgentService, IDeploymentService, IPackageService, IPlatformService, IInventoryService,
-    IMaintenanceWindowService, IOsDeploymnetService, IPackageDetectionService, ISecretsValuesService, IDownloader
+    IMaintenanceWindowService, IOsDeploymnetService, ISecretsValuesService, IDownloader, IClientService
 {
     public bool AcceptAtOnce { get; set; } = true;
     public int PollsBeforeAccept { get; set; }
@@ -58,19 +70,33 @@ public class FakeServer : IAgentService, IDeploymentService, IPackageService, IP
     public GetDeploymentsResult Deployments { get; set; } = new() { Deployments = [] };
     public List<(int DeploymentId, bool Uninstall, InstallerPackageResult Result)> DeploymentResults { get; } = new();
     public Dictionary<int, GetInstallationInfoResult> InstallationInfo { get; } = new();
-    public HashSet<string> Installed { get; } = new();
     public List<GetMaintenanceWindowsResult.MaintenanceWindow> MaintenanceWindows { get; } = new();
     public GetActionsResult Actions { get; set; } = new();
     public List<HandleOsDeploymentResultParam> OsDeploymentResults { get; } = new();
     public List<int> DeletedCredentialsHosts { get; } = new();
     public bool VaultFails { get; set; }
+    public bool InventoryFails { get; set; }
     public Dictionary<string, byte[]> Files { get; } = new();
+    public List<PackageDetectionStatusChangeMessage> ClientMessages { get; } = new();
 
     public IServiceCollection Register(IServiceCollection services) => services
         .AddSingleton<IAgentService>(this).AddSingleton<IDeploymentService>(this).AddSingleton<IPackageService>(this)
         .AddSingleton<IPlatformService>(this).AddSingleton<IInventoryService>(this).AddSingleton<IMaintenanceWindowService>(this)
-        .AddSingleton<IOsDeploymnetService>(this).AddSingleton<IPackageDetectionService>(this).AddSingleton<ISecretsValuesService>(this)
-        .AddSingleton<IDownloader>(this)        .AddSingleton<ILogSerializer, JsonLogSerializer>();
+        .AddSingleton<IOsDeploymnetService>(this).AddSingleton<ISecretsValuesService>(this)
+        .AddSingleton<IDownloader>(this).AddSingleton<IClientService>(this);
+
+    /// <summary>
+    /// A package "pkgN" of the repository, detected by its name.
+    /// </summary>
+    public void AddPackage(int id, PackageType type = PackageType.Application,
+        GetInstallationInfoResult.Dependency[]? dependencies = null, GetInstallationInfoResult.Dependency[]? superseded = null)
+        => InstallationInfo[id] = new GetInstallationInfoResult(type, $"pkg{id}",
+            DetectionMethodFactory.Create(Detection($"pkg{id}")),
+            $$"""{"packageNameInRepo":"pkg{{id}}","packageVersionInRepo":"1.0"}""", 1, false)
+        {
+            Dependencies = dependencies ?? [],
+            Superseded = superseded ?? []
+        };
 
     public static string Detection(string name) => $$"""{"detectionMethod":"Salt","saltName":"{{name}}","saltVersion":"1.0"}""";
 
@@ -133,7 +159,7 @@ public class FakeServer : IAgentService, IDeploymentService, IPackageService, IP
         => Task.FromResult(modifiedDate < new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc));
 
     public Task<GetInventoryScriptResult> GetInventoryScript(PlatformType platformType, CancellationToken cancellationToken = default)
-        => Task.FromResult(new GetInventoryScriptResult(new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc), "echo inventory"u8.ToArray()));
+        => InventoryFails ? throw new InvalidOperationException("no script") : Task.FromResult(new GetInventoryScriptResult(new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc), "echo inventory"u8.ToArray()));
 
     public Task SendInventory(int scenarioId, string data, CancellationToken cancellationToken = default)
     {
@@ -158,13 +184,11 @@ public class FakeServer : IAgentService, IDeploymentService, IPackageService, IP
         return Task.CompletedTask;
     }
 
-    public Task<PackageDetectionStatus> Detect(DetectionMethod detectionMethod)
-        => Task.FromResult(Installed.Contains(((DetectionMethodRepository)detectionMethod).Name)
-            ? PackageDetectionStatus.Installed : PackageDetectionStatus.NotInstalled);
-
     public Task<Secrets.VaultService.Models.Credentials> GetCredentialsAsync(string authUri, string key, string credUri)
         => VaultFails ? throw new HttpRequestException("vault is down")
             : Task.FromResult(new Secrets.VaultService.Models.Credentials { UserName = key, Password = "p" });
+
+    public void SendPackageDetectionStatusChangeMessage(PackageDetectionStatusChangeMessage message) => ClientMessages.Add(message);
 
     public event EventHandler<DownloadStartedEventArgs> DownloadStarted;
 
@@ -175,9 +199,4 @@ public class FakeServer : IAgentService, IDeploymentService, IPackageService, IP
         DownloadStarted?.Invoke(this, new DownloadStartedEventArgs(destFileName, data.Length));
         await File.WriteAllBytesAsync(destFileName, data, cancellationToken);
     }
-}
-
-public class JsonLogSerializer : ILogSerializer
-{
-    public string Serialize(object obj) => JsonSerializer.Serialize(obj);
 }

@@ -1,3 +1,5 @@
+using Selratia.Agent.Application.Common.Interfaces.AgentService;
+using Selratia.Agent.Application.Common.Interfaces.OsDeploymentService;
 using Selratia.Agent.Domain.Enums;
 
 namespace Selratia.Agent.Infrastructure.GrpcServices;
@@ -13,4 +15,16 @@ public static class EnumExtensions
 
     public static Api.v1.Architecture ToDto(this Architecture value)
         => (Api.v1.Architecture)value;
+
+    public static Api.v1.ConfigurationStatus ToDto(this ConfigurationStatus value)
+        => (Api.v1.ConfigurationStatus)value;
+
+    public static Api.v1.AgentDeploymentStatus ToDto(this AgentDeploymentStatus value)
+        => (Api.v1.AgentDeploymentStatus)value;
+
+    public static Api.v1.PackageDeploymentStatus ToDto(this PackageDeploymentStatus value)
+        => (Api.v1.PackageDeploymentStatus)value;
+
+    public static Api.v1.OsDeploymentStatus ToDto(this OsDeploymentStatus value)
+        => (Api.v1.OsDeploymentStatus)value;
 }

@@ -1,6 +1,5 @@
 using MediatR;
 using Microsoft.Extensions.DependencyInjection;
-using Selratia.Agent.Application.Common.Interfaces;
 using Selratia.Agent.Application.Common.Interfaces.OsDeploymentService;
 using Selratia.Agent.Application.OsDeployments.Commands.ExecuteOsDeploymentActions;
 using static Selratia.Agent.Application.Common.Interfaces.OsDeploymentService.GetActionsResult;
@@ -12,15 +11,15 @@ public class ExecuteOsDeploymentActionsTests
     private readonly FakeCommandService _commands = new();
     private readonly FakeServer _server = new();
 
-    private Task<bool> Run(params GetActionsResult.Action[] actions)
+    private async Task<bool> Run(params GetActionsResult.Action[] actions)
     {
         _server.Actions = new GetActionsResult
         {
             Actions = actions,
             CredentialsHosts = [new CredentialsHost(5, "http://vault/auth", "key", "http://vault/cred")]
         };
-        var provider = ApplicationServices.Build(s => _server.Register(s).AddSingleton<ICommandService>(_commands));
-        return provider.GetRequiredService<ISender>().Send(new ExecuteOsDeploymentActionsCommand(3));
+        using var host = await TestHost.Start(_server, _commands);
+        return await host.Services.GetRequiredService<ISender>().Send(new ExecuteOsDeploymentActionsCommand(3));
     }
 
     [Fact]

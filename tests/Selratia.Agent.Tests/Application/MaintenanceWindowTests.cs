@@ -51,7 +51,8 @@ public class MaintenanceWindowTests
                 IsGMT = true
             };
         }));
-        var scheduler = ApplicationServices.Build(s => server.Register(s)).GetRequiredService<MaintenanceWindowsScheduler>();
+        using var host = await TestHost.Start(server, new FakeCommandService());
+        var scheduler = host.Services.GetRequiredService<MaintenanceWindowsScheduler>();
 
         await scheduler.Init(default);
 

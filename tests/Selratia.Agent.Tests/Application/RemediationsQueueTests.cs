@@ -1,6 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
 using Remediations.Contracts;
-using Selratia.Agent.Application.Common.Interfaces;
 using Selratia.Agent.Application.Remediations;
 
 namespace Selratia.Agent.Tests.Application;
@@ -18,14 +17,15 @@ public class RemediationsQueueTests
         RemediationScript = new ScriptDataDto { Id = id * 10 + 1, Extension = "sh", Body = "", CommandLine = $"fix{id}" }
     };
 
-    private Task<List<RemediationScriptsResult>> Process(TimeSpan timeout, bool detectOnly, int count)
+    private async Task<List<RemediationScriptsResult>> Process(TimeSpan timeout, bool detectOnly, int count)
     {
-        var queue = ApplicationServices.Build(s => s.AddSingleton<ICommandService>(_commands)).GetRequiredService<IRemediationsQueue>();
+        using var host = await TestHost.Start(new FakeServer(), _commands);
+        var queue = host.Services.GetRequiredService<IRemediationsQueue>();
         for (var id = 1; id <= count; id++)
         {
             queue.Enqueue(Remediation(id));
         }
-        return queue.Process(timeout, detectOnly, default);
+        return await queue.Process(timeout, detectOnly, default);
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using Ardalis.GuardClauses;
 using AutoMapper;
 using Selratia.Agent.Api.v1;
 using Selratia.Agent.Application.Common;
@@ -6,6 +7,7 @@ using Selratia.Agent.Domain.Enums;
 using Google.Protobuf.WellKnownTypes;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using ConfigurationStatus = Selratia.Agent.Domain.Enums.ConfigurationStatus;
 
 namespace Selratia.Agent.Infrastructure.GrpcServices.AgentService;
 
@@ -120,7 +122,7 @@ public class AgentGrpcService : BaseGrpcService, IAgentService
             {
                 AgentDeploymentId = agentDeploymentResult.AgentDeploymentId,
                 InvokedOn = agentDeploymentResult.InvokedOn.ToTimestamp(),
-                Status = agentDeploymentResult.Status,
+                Status = agentDeploymentResult.Status.ToDto(),
                 StatusDesc = agentDeploymentResult.StatusDesc
             },
             cancellationToken: cancellationToken);
@@ -134,7 +136,7 @@ public class AgentGrpcService : BaseGrpcService, IAgentService
         await _client.UpdateConfigurationStatusAsync(
             new()
             {
-                ConfigurationStatus = configurationStatus,
+                ConfigurationStatus = configurationStatus.ToDto(),
                 ConfigurationDesc = configurationDesc
             },
             cancellationToken: cancellationToken);

@@ -18,7 +18,7 @@ internal class DeploymentGrpcServiceProfile : AutoMapper.Profile
         // PackageCase None when no package is set.
         CreateMap<GetDeploymentsResponse.Types.Deployment, GetDeploymentsResult.Deployment>()
             .ForMember(dest => dest.Package, opt => opt
-            .MapFrom((dto, _, _, ctx) => dto.PackageCase switch
+            .MapFrom<GetDeploymentsResult.Package>((dto, _, _, ctx) => dto.PackageCase switch
             {
                 GetDeploymentsResponse.Types.Deployment.PackageOneofCase.AppPackage =>
                 ctx.Mapper.Map<GetDeploymentsResult.AppPackage>(dto.AppPackage),

@@ -1,3 +1,4 @@
+using Ardalis.GuardClauses;
 using AutoMapper;
 using Selratia.Agent.Application.Common.Interfaces;
 using Selratia.Agent.Application.Common.Interfaces.DeploymentService;
@@ -43,7 +44,7 @@ public class DeploymentGrpcSevice : IDeploymentService
         {
             DeploymentId = deploymentId,
             InvokedOn = result.EndTime.ToTimestamp(),
-            Status = result.Status,
+            Status = result.Status.ToDto(),
             ExitCode = result.CommandResult?.ExitCode,
             Output = _logSerializer.Serialize(result),
             Uninstall = uninstall

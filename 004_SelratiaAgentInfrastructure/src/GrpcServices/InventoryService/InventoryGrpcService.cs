@@ -7,6 +7,7 @@ using Google.Protobuf;
 using Google.Protobuf.WellKnownTypes;
 using Microsoft.Extensions.Logging;
 using DateTime = System.DateTime;
+using PlatformType = Selratia.Agent.Domain.Enums.PlatformType;
 
 namespace Selratia.Agent.Infrastructure.GrpcServices.InventoryService
 {

@@ -68,7 +68,7 @@ namespace Selratia.Agent.Infrastructure.GrpcServices.OsDeploymentService
             {
                 OsDeploymentId = osDeploymentResult.OsDeploymentId,
                 InvokedOn = osDeploymentResult.InvokedOn.ToTimestamp(),
-                Status = osDeploymentResult.Status,
+                Status = osDeploymentResult.Status.ToDto(),
                 StatusDesc = osDeploymentResult.StatusDesc
             }, null, null, cancellationToken);
         }

@@ -1,6 +1,6 @@
 using AutoMapper;
 using Selratia.Agent.Api.v1;
-using Selratia.Agent.Api.v1.Dto.Types;
+using static Selratia.Agent.Api.v1.Dto.Types;
 using Remediations.Contracts;
 
 namespace Selratia.Agent.Infrastructure.GrpcServices.RemediationsClient;

@@ -18,7 +18,7 @@ public abstract class LinuxPackageDetectionService : PackageDetectionService
 
     /// <summary>
     /// Only repository-based methods are accepted on Linux; any other detection method type throws,
-    /// which the base Detect turns into an Error status.
+    /// which the base Detect turns into a Failed status.
     /// </summary>
     protected override Task<bool> Process(DetectionMethod detectionMethod)
     {

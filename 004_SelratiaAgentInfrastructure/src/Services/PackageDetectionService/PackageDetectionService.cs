@@ -22,7 +22,7 @@ public abstract class PackageDetectionService : IPackageDetectionService
 
     /// <summary>
     /// Any exception from Process, including an unsupported detection method, is logged and
-    /// reported as Error instead of propagating.
+    /// reported as Failed instead of propagating.
     /// </summary>
     public async Task<PackageDetectionStatus> Detect(DetectionMethod detectionMethod)
     {
@@ -33,7 +33,7 @@ public abstract class PackageDetectionService : IPackageDetectionService
         catch (Exception e)
         {
             _logger.LogError(e, "При определении установленности пакета произошла ошибка.");
-            return PackageDetectionStatus.Error;
+            return PackageDetectionStatus.Failed;
         }
     }
 

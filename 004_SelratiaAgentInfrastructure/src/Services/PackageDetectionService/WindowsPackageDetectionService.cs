@@ -16,7 +16,7 @@ public class WindowsPackageDetectionService : PackageDetectionService
 
     /// <summary>
     /// Windows supports folder, registry and uninstall-list checks; any other method type throws
-    /// and ends up as Error.
+    /// and ends up as Failed.
     /// </summary>
     protected override Task<bool> Process(DetectionMethod detectionMethod)
     {
