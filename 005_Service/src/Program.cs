@@ -17,6 +17,8 @@ using Serilog.Extensions.Hosting;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting.WindowsServices;
 using Microsoft.Extensions.Hosting.Systemd;
+using Selratia.Agent.Application.Remediations;
+using RegistrationStatus = Selratia.Agent.Domain.Enums.RegistrationStatus;
 
 internal class Program
 {
@@ -116,6 +118,8 @@ internal class Program
                {
                    services.AddApplicationServices();
                    services.AddInfrastructureServices();
+                   services.AddSingleton<ClientService>();
+                   services.AddSingleton<IClientService>(sp => sp.GetRequiredService<ClientService>());
 
                    services.Configure<QuartzOptions>(options =>
                    {
@@ -159,6 +163,10 @@ internal class Program
                            .UsingJobData("JobKeyName", LoadDeploymentsJob.Key.Name)
                            .StoreDurably(true)
                            .RequestRecovery(true));
+                       // Triggered by DeploymentWorker once the agent is configured.
+                       q.AddJob<InitRemediationsJob>(j => j
+                           .WithIdentity(InitRemediationsJob.Key)
+                           .StoreDurably(true));
                    });
 
                    services.AddQuartzHostedService(options =>

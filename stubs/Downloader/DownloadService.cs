@@ -121,6 +121,7 @@ namespace Downloader
                 DownloadStarted?.Invoke(this, new DownloadStartedEventArgs(Package.FileName, Package.TotalFileSize));
             }
 
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(Package.FileName))!);
             await using var source = await response.Content.ReadAsStreamAsync(cancellationToken);
             await using var target = new FileStream(Package.FileName, resume ? FileMode.Append : FileMode.Create, FileAccess.Write);
             var buffer = new byte[81920];

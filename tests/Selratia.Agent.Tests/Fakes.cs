@@ -76,6 +76,8 @@ public class FakeServer : IAgentService, IDeploymentService, IPackageService, IP
     public List<int> DeletedCredentialsHosts { get; } = new();
     public bool VaultFails { get; set; }
     public bool InventoryFails { get; set; }
+    public bool RegistrationFails { get; set; }
+    public List<AgentDeploymentStatus> AgentDeploymentStatuses { get; } = new();
     public Dictionary<string, byte[]> Files { get; } = new();
     public List<PackageDetectionStatusChangeMessage> ClientMessages { get; } = new();
 
@@ -103,7 +105,7 @@ public class FakeServer : IAgentService, IDeploymentService, IPackageService, IP
     public Task<RegisterReply> Register(RegisterParams registerParams, CancellationToken cancellationToken = default)
     {
         Calls.Add($"Register {registerParams.Name}");
-        return Task.FromResult(new RegisterReply(42, "secret", AcceptAtOnce));
+        return RegistrationFails ? throw new InvalidOperationException("refused") : Task.FromResult(new RegisterReply(42, "secret", AcceptAtOnce));
     }
 
     public Task<bool> Reregister(RegisterParams registerParams, CancellationToken cancellationToken = default)
@@ -113,7 +115,10 @@ public class FakeServer : IAgentService, IDeploymentService, IPackageService, IP
     }
 
     public Task SendAgentDeploymentResult(AgentDeploymentResult agentDeploymentResult, CancellationToken cancellationToken = default)
-        => Task.CompletedTask;
+    {
+        AgentDeploymentStatuses.Add(agentDeploymentResult.Status);
+        return Task.CompletedTask;
+    }
 
     public Task UpdateConfigurationStatus(ConfigurationStatus configurationStatus, string configurationDesc, CancellationToken cancellationToken = default)
     {

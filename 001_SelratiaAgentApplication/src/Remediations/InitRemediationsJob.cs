@@ -8,8 +8,10 @@ namespace Selratia.Agent.Application.Remediations;
 /// Выполняет обновление ремедиаций
 /// </summary>
 [DisallowConcurrentExecution]
-class InitRemediationsJob : IJob
+public class InitRemediationsJob : IJob
 {
+    public static readonly JobKey Key = new("InitRemediations");
+
     private readonly ILogger<InitRemediationsJob> _logger;
     private readonly IMediator _mediator;
 

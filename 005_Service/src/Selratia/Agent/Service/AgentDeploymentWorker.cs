@@ -34,11 +34,11 @@ namespace Selratia.Agent.Service
             _agentService = Guard.Against.Null(agentService, nameof(agentService));
 
             // Set in the constructor, so the callback is in place before the host starts the
-            // worker. Only WaitConfirmation is reported as RequestCancelation, and every other
+            // worker. Only Pending is reported as RequestCancelation, and every other
             // status is reported as Deployed.
             _installProcess.Registered = async (status) =>
             {
-                if (status == RegistrationStatus.WaitConfirmation)
+                if (status == Domain.Enums.RegistrationStatus.Pending)
                 {
                     await SendDeploymentResult(AgentDeploymentStatus.RequestCancelation, "Ожидает ручного подтверждения.");
                 }
@@ -87,10 +87,10 @@ namespace Selratia.Agent.Service
             await _installProcess.ResiliencePipeline.ExecuteAsync(async (ct) => {
                 await _agentService.SendAgentDeploymentResult(
                     new AgentDeploymentResult(
-                        deploymentId: _deployAgentOptions.DeploymentId,
-                        completedAt: DateTimeOffset.Now,
-                        status: status,
-                        description: desc
+                        AgentDeploymentId: _deployAgentOptions.DeploymentId,
+                        InvokedOn: DateTimeOffset.Now,
+                        Status: status,
+                        StatusDesc: desc
                     )
                 );
             });
