@@ -17,7 +17,7 @@ public class AgentHub(Scenario scenario, Agents agents) : Hub
     {
         var headers = Context.GetHttpContext()!.Request.Headers;
         string? id = headers[Names.AgentIdName], secret = headers[Names.AgentSecretName];
-        if (!agents.IsAccepted(id, secret))
+        if (!agents.IsKnown(id, secret))
         {
             Console.WriteLine($"{DateTime.Now:HH:mm:ss} hub: отказано агенту {id}");
             Context.Abort();

@@ -43,8 +43,8 @@ public class Scenario
 }
 
 /// <summary>
-/// The agents this server knows. A secret follows from the id, so agents stay known when the
-/// stand-in restarts; ids the scenario lists as deleted are refused.
+/// The agents this server knows, pending or accepted. A secret follows from the id, so agents stay
+/// known when the stand-in restarts; ids the scenario lists as deleted are refused.
 /// </summary>
 public class Agents(Scenario scenario)
 {
@@ -87,7 +87,4 @@ public class Agents(Scenario scenario)
         => int.TryParse(id, out var agentId)
            && secret == SecretOf(agentId)
            && Settings.GetProperty("deletedIds").EnumerateArray().All(d => d.GetInt32() != agentId);
-
-    public bool IsAccepted(string? id, string? secret)
-        => IsKnown(id, secret) && !_pendingPolls.ContainsKey(int.Parse(id!));
 }

@@ -19,9 +19,7 @@ public class CallPrinter(Agents agents) : Interceptor
         var id = context.RequestHeaders.GetValue(Names.AgentIdName.ToLowerInvariant());
         var secret = context.RequestHeaders.GetValue(Names.AgentSecretName.ToLowerInvariant());
         Console.WriteLine($"{DateTime.Now:HH:mm:ss} gRPC {context.Method} agent={id} {request}");
-        var registration = context.Method.StartsWith("/AgentApi.v1.AgentService/Register")
-            || (context.Method.EndsWith("/Reregister") && agents.IsKnown(id, secret));
-        if (!registration && !agents.IsAccepted(id, secret))
+        if (!context.Method.StartsWith("/AgentApi.v1.AgentService/Register") && !agents.IsKnown(id, secret))
         {
             Console.WriteLine($"{DateTime.Now:HH:mm:ss}   -> отказано: агент {id} неизвестен");
             throw new RpcException(new Status(StatusCode.Unauthenticated, $"Агент {id} не найден."));
