@@ -1,7 +1,7 @@
+namespace Selratia.Agent.DesktopApp.GrpcServices;
+
 using Domain = Selratia.Agent.Domain.Enums;
 using Grpc = Selratia.Agent.Service;
-
-namespace Selratia.Agent.DesktopApp.GrpcServices;
 
 public static class EnumExtensions
 {
@@ -35,7 +35,7 @@ public static class EnumExtensions
         {
             Grpc.PackageDetectionStatus.Unspecified => null,
             Grpc.PackageDetectionStatus.Installed => Domain.PackageDetectionStatus.Installed,
-            Grpc.PackageDetectionStatus.Notinstalled => Domain.PackageDetectionStatus.Notinstalled,
+            Grpc.PackageDetectionStatus.Notinstalled => Domain.PackageDetectionStatus.NotInstalled,
             Grpc.PackageDetectionStatus.Failed => Domain.PackageDetectionStatus.Failed,
             _ => throw new ArgumentOutOfRangeException(nameof(value))
         };

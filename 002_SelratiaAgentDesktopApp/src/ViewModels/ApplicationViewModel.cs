@@ -21,7 +21,7 @@ public abstract class ApplicationViewModel: ViewModelBase
     {
         // Activate messages act like a tray click, observed on the UI thread where window calls
         // must run.
-        MessageBus.Current.Listen<Message>(ActivateWindow.ToString())
+        MessageBus.Current.Listen<Message>(Activate.ToString())
                   .Cast<ActivateMessage>()
                   .ObserveOn(RxApp.MainThreadScheduler)
                   .Subscribe(_ => TrayIconClick());

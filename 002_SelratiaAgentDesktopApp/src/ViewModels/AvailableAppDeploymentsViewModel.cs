@@ -67,7 +67,7 @@ public class AvailableAppDeploymentsViewModel : ViewModelBase, IActivatableViewM
         {
             // Status messages are matched to rows by Id. A message for a package that is not
             // listed, such as one arriving while a refresh has cleared the list, is dropped.
-            MessageBus.Current.Listen<Message>(MessageType.PackageDetectionStatusChanged.ToString())
+            MessageBus.Current.Listen<Message>(MessageType.PackageDetectionStatusChange.ToString())
                 .Cast<PackageDetectionStatusChangeMessage>()
                 .Subscribe(m =>
                 {
@@ -110,7 +110,7 @@ public class AvailableAppDeploymentsViewModel : ViewModelBase, IActivatableViewM
     {
         try
         {
-            var result = await _deploymentService.GetAvailablePackages();
+            var result = await _deploymentService.GetAvailableAppDeployments();
 
             // The list is cleared only after the fetch succeeds, so a failed refresh keeps the
             // previous rows on screen.
