@@ -1,3 +1,4 @@
+extern alias desktop;
 using Google.Protobuf;
 using Google.Protobuf.WellKnownTypes;
 using Grpc.Core;
@@ -5,6 +6,7 @@ using GrpcDotNetNamedPipes;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Selratia.Agent.Application.Common.Interfaces;
+using desktop::Selratia.Agent.DesktopApp.Services;
 using Selratia.Agent.Service;
 using static Selratia.Agent.Tests.Infrastructure.LoadDeploymentsJobTests;
 using Enums = Selratia.Agent.Domain.Enums;
@@ -80,6 +82,41 @@ public class LocalApiTests
                 received.Select(m => m.Type));
             Assert.Equal(new Messages.PackageDetectionStatusChangeMessage(2, Enums.PackageType.Application, Enums.PackageDetectionStatus.Installed),
                 Messages.MessageFactory.Create(received[2].Json, (Messages.MessageType)received[2].Type));
+        }
+        finally
+        {
+            await grpcServer.StopAsync(default);
+        }
+    }
+
+    [Fact]
+    public async Task TheDesktopAppReadsTheAgentsState()
+    {
+        using var host = await TestHost.Start(new FakeServer(), new FakeCommandService());
+        var registration = host.Services.GetRequiredService<IRegistration>();
+        var grpcServer = new GrpcServer(NullLogger<GrpcServer>.Instance, registration, host.Services.GetRequiredService<IServiceScopeFactory>(),
+            ActivatorUtilities.CreateInstance<ClientService>(host.Services));
+        await grpcServer.StartAsync(default);
+        try
+        {
+            var states = new List<AgentState>();
+            foreach (var (registrationStatus, configurationStatus) in new[]
+            {
+                (Enums.RegistrationStatus.None, Enums.ConfigurationStatus.None),
+                (Enums.RegistrationStatus.Pending, Enums.ConfigurationStatus.Success),
+                (Enums.RegistrationStatus.Rejected, Enums.ConfigurationStatus.Success),
+                (Enums.RegistrationStatus.Accepted, Enums.ConfigurationStatus.None),
+                (Enums.RegistrationStatus.Accepted, Enums.ConfigurationStatus.InProgress),
+                (Enums.RegistrationStatus.Accepted, Enums.ConfigurationStatus.Failed),
+                (Enums.RegistrationStatus.Accepted, Enums.ConfigurationStatus.Success),
+            })
+            {
+                (registration.RegistrationStatus, registration.ConfigurationStatus) = (registrationStatus, configurationStatus);
+                states.Add(await new desktop::Selratia.Agent.DesktopApp.Services.AgentService().GetState());
+            }
+
+            Assert.Equal([AgentState.Registration, AgentState.Registration, AgentState.Rejected, AgentState.Configuration,
+                AgentState.Configuration, AgentState.Error, AgentState.Ready], states);
         }
         finally
         {
