@@ -12,7 +12,7 @@ namespace Dahomey.Json
         private static readonly ConditionalWeakTable<JsonSerializerOptions, DiscriminatorConventionRegistry> Registries = new();
 
         /// <summary>
-        /// Adds the converter that reads and writes types registered in the discriminator registry.
+        /// Adds the converter that reads types registered in the discriminator registry.
         /// </summary>
         public static JsonSerializerOptions SetupExtensions(this JsonSerializerOptions options)
         {
@@ -25,7 +25,7 @@ namespace Dahomey.Json
     }
 
     /// <summary>
-    /// Handles a base type whose registered subtypes are told apart by the discriminator member.
+    /// Reads a base type whose registered subtypes are told apart by the discriminator member.
     /// </summary>
     internal class DiscriminatorConverterFactory(DiscriminatorConventionRegistry registry) : JsonConverterFactory
     {
@@ -59,12 +59,10 @@ namespace Dahomey.Json
             throw new JsonException($"Не найден дискриминатор для {typeToConvert.Name}.");
         }
 
+        /// <summary>
+        /// The agent only reads detection methods.
+        /// </summary>
         public override void Write(Utf8JsonWriter writer, T value, JsonSerializerOptions options)
-        {
-            var node = JsonSerializer.SerializeToNode(value, value!.GetType(), options)!.AsObject();
-            var convention = registry.Conventions.First();
-            node.Insert(0, convention.MemberName, convention.GetDiscriminator(value.GetType()));
-            node.WriteTo(writer, options);
-        }
+            => throw new NotSupportedException();
     }
 }

@@ -10,6 +10,9 @@ namespace GrpcDotNetNamedPipes
     /// </summary>
     public class NamedPipeChannel(string serverName, string pipeName) : CallInvoker
     {
+        /// <summary>
+        /// Always this computer, "."; the socket's path alone says where the server is.
+        /// </summary>
         public string ServerName { get; } = serverName;
 
         private async Task<Stream> Open(string method, byte[] message, CancellationToken cancellationToken)

@@ -2,7 +2,6 @@
 // [Reactive] setters are woven by PropertyChanged.Fody in the desktop app; ToPropertyEx fills an
 // [ObservableAsProperty] auto-property itself and raises PropertyChanged for it.
 using System.Linq.Expressions;
-using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reflection;
 
@@ -25,14 +24,14 @@ namespace ReactiveUI.Fody.Helpers
         /// PropertyChanged.
         /// </summary>
         public static IDisposable ToPropertyEx<TObj, TRet>(this IObservable<TRet> item, TObj source,
-            Expression<Func<TObj, TRet>> property, bool deferSubscription = false, IScheduler? scheduler = null)
+            Expression<Func<TObj, TRet>> property)
             where TObj : ReactiveObject
         {
             var member = ((MemberExpression)property.Body).Member;
             var name = member.Name;
             var field = member.DeclaringType!.GetField($"<{name}>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)
                 ?? throw new InvalidOperationException($"{typeof(TObj).Name}.{name} is not an auto-property.");
-            return item.ObserveOn(scheduler ?? RxApp.MainThreadScheduler).Subscribe(value =>
+            return item.ObserveOn(RxApp.MainThreadScheduler).Subscribe(value =>
             {
                 field.SetValue(source, value);
                 source.RaisePropertyChanged(name);

@@ -15,9 +15,7 @@ public partial class EvaluationCycleScheduler
     /// </summary>
     private async Task Reevaluate(CancellationToken cancellationToken, int? deploymentId)
     {
-        _logger.LogInformation(deploymentId is null
-            ? "Оценка всех развертываний..."
-            : "Оценка развертывания {DeploymentId}...", deploymentId);
+        _logger.LogInformation("Оценка развертываний: {Deployments}...", deploymentId?.ToString() ?? "все");
 
         using var scope = _serviceScopeFactory.CreateScope();
         var dbContext = scope.ServiceProvider.GetRequiredService<IAgentDbContext>();

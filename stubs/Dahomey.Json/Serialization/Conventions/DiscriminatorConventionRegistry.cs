@@ -13,8 +13,6 @@ namespace Dahomey.Json.Serialization.Conventions
         bool TryRegisterType(Type type);
 
         Type? GetActualType(JsonNode discriminator);
-
-        JsonNode GetDiscriminator(Type type);
     }
 
     public class DiscriminatorConventionRegistry
@@ -65,8 +63,5 @@ namespace Dahomey.Json.Serialization.Conventions
 
         public Type? GetActualType(JsonNode discriminator)
             => _types.GetValueOrDefault(discriminator.Deserialize<T>(options)!);
-
-        public JsonNode GetDiscriminator(Type type)
-            => JsonSerializer.SerializeToNode(_types.First(p => p.Value == type).Key, options)!;
     }
 }
