@@ -19,8 +19,8 @@ namespace Selratia.Agent.Tests;
 
 /// <summary>
 /// The computer: runs nothing, answers each command line with the exit code set for it (0
-/// otherwise) after Duration and records it. "install NAME=..." and "remove NAME" change what is
-/// installed, unless the name is in Ignored; detection reads the installed names.
+/// otherwise) after Duration and once Gate has completed, and records it. "install NAME=..." and
+/// "remove NAME" change what is installed, unless the name is in Ignored; detection reads the installed names.
 /// </summary>
 public class FakeCommandService : ICommandService, IPackageDetectionService
 {
@@ -28,6 +28,7 @@ public class FakeCommandService : ICommandService, IPackageDetectionService
     public HashSet<string> Installed { get; } = new();
     public HashSet<string> Ignored { get; } = new();
     public TimeSpan Duration { get; set; }
+    public Task Gate { get; set; } = Task.CompletedTask;
     public List<string> Calls { get; } = new();
 
     public Task<CommandResult> Execute(string commandLine, string workingDirPath = null, TimeSpan? timeout = null,
@@ -52,6 +53,7 @@ public class FakeCommandService : ICommandService, IPackageDetectionService
         }
         var start = DateTimeOffset.UtcNow;
         await Task.Delay(Duration);
+        await Gate;
         return new CommandResult(ExitCodes.GetValueOrDefault(line), $"out of {line}", "", start, DateTimeOffset.UtcNow);
     }
 }

@@ -1,3 +1,5 @@
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Selratia.Agent.Application.Common.Interfaces;
@@ -29,29 +31,34 @@ public class DeploymentsSchedulerTests
         using var host = await TestHost.Start(server, machine);
         await RunJob(host);
         var scheduler = host.Services.GetRequiredService<DeploymentsScheduler>();
+        // The scheduler shows the running deployment, and clears it once the loop waits again.
+        var overdueDone = scheduler.CurrentDeployment.SkipWhile(d => d is null).FirstAsync(d => d is null).ToTask();
         using var stop = new CancellationTokenSource();
         await scheduler.Init(stop.Token);
         var process = Task.Run(() => scheduler.Process(stop.Token));
 
         // The overdue deployment runs at once, and its result is sent and stored.
-        await WaitFor(() => server.DeploymentResults.Count == 1);
-        Assert.True(server.DeploymentResults[0].Result.IsSuccess, server.DeploymentResults[0].Result.Error);
-        Assert.Equal((1, false, PackageDeploymentStatus.Success), (server.DeploymentResults[0].DeploymentId,
-            server.DeploymentResults[0].Uninstall, server.DeploymentResults[0].Result.Status));
-        await WaitFor(async () =>
+        await overdueDone.WaitAsync(Deadline);
+        var result = Assert.Single(server.DeploymentResults);
+        Assert.True(result.Result.IsSuccess, result.Result.Error);
+        Assert.Equal((1, false, PackageDeploymentStatus.Success), (result.DeploymentId, result.Uninstall, result.Result.Status));
+        using (var scope = host.Services.CreateScope())
         {
-            using var scope = host.Services.CreateScope();
             var stored = await scope.ServiceProvider.GetRequiredService<IAgentDbContext>().Deployments.SingleAsync(d => d.Id == 1);
-            return stored.Completed && stored.LastStatus == PackageDeploymentStatus.Success;
-        });
+            Assert.True(stored.Completed);
+            Assert.Equal(PackageDeploymentStatus.Success, stored.LastStatus);
+        }
 
         // A second request while one runs is refused.
-        machine.Duration = TimeSpan.FromMilliseconds(500);
+        var gate = new TaskCompletionSource();
+        machine.Gate = gate.Task;
+        var running = scheduler.CurrentDeployment.FirstAsync(d => d is not null).ToTask();
         var first = scheduler.RunAvailableDeployment(2, DeploymentAction.Install);
-        await WaitFor(() => machine.Calls.Contains("install pkg2=1.0"));
-        var second = await scheduler.RunAvailableDeployment(3, DeploymentAction.Install);
+        await running.WaitAsync(Deadline);
+        var second = await scheduler.RunAvailableDeployment(3, DeploymentAction.Install).WaitAsync(Deadline);
+        gate.SetResult();
 
-        Assert.True((await first).IsSuccess);
+        Assert.True((await first.WaitAsync(Deadline)).IsSuccess);
         Assert.False(second.IsSuccess);
         Assert.Contains("уже идет", second.Errors.Single());
         Assert.Equal([1, 2], server.DeploymentResults.Select(r => r.DeploymentId));
@@ -60,14 +67,5 @@ public class DeploymentsSchedulerTests
         await process;
     }
 
-    private static Task WaitFor(Func<bool> condition) => WaitFor(() => Task.FromResult(condition()));
-
-    private static async Task WaitFor(Func<Task<bool>> condition)
-    {
-        for (var i = 0; i < 100 && !await condition(); i++)
-        {
-            await Task.Delay(50);
-        }
-        Assert.True(await condition());
-    }
+    private static readonly TimeSpan Deadline = TimeSpan.FromSeconds(30);
 }

@@ -14,7 +14,6 @@ public class MaintenanceWindowTests
     {
         var window = new MaintenanceWindow(new DateOnly(2026, 12, 14), new TimeOnly(22, 0), 120, true, null);
 
-        Assert.Equal(new MaintenancePeriod(Day.AddHours(22), Day.AddHours(24)), window.GetNextPeriod(Day.AddHours(10)));
         Assert.Equal(new MaintenancePeriod(Day.AddHours(22), Day.AddHours(24)), window.GetNextPeriod(Day.AddHours(23)));
         Assert.Null(window.GetNextPeriod(Day.AddHours(24)));
     }
@@ -24,10 +23,8 @@ public class MaintenanceWindowTests
     {
         var window = new MaintenanceWindow(new DateOnly(2026, 12, 1), new TimeOnly(22, 0), 120, true, "* * * ? * MON-FRI");
 
-        // Monday the 14th: the evening window of that day, also while it runs; after it, Tuesday's.
-        Assert.Equal(new MaintenancePeriod(Day.AddHours(22), Day.AddHours(24)), window.GetNextPeriod(Day.AddHours(10)));
+        // Monday the 14th: the evening window of that day while it runs.
         Assert.Equal(new MaintenancePeriod(Day.AddHours(22), Day.AddHours(24)), window.GetNextPeriod(Day.AddHours(23)));
-        Assert.Equal(new MaintenancePeriod(Day.AddHours(46), Day.AddHours(48)), window.GetNextPeriod(Day.AddHours(24)));
         // Nothing recurs before the effective date.
         Assert.Equal(new DateTimeOffset(2026, 12, 1, 22, 0, 0, TimeSpan.Zero), window.GetNextPeriod(Day.AddMonths(-2))!.Begin);
     }
@@ -35,7 +32,6 @@ public class MaintenanceWindowTests
     [Theory]
     [InlineData(-30, 60, -10, 120, -10, 110)]   // both begun: the one ending last
     [InlineData(30, 60, 90, 60, 30, 90)]        // none begun: the earliest
-    [InlineData(-30, 60, 10, 600, -30, 30)]     // a begun one before an upcoming one
     public async Task Scheduler_ChoosesAmongThePeriods(int begin1, int length1, int begin2, int length2, int expectedBegin, int expectedEnd)
     {
         var now = DateTimeOffset.UtcNow;

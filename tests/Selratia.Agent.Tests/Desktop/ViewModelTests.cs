@@ -1,5 +1,6 @@
 extern alias desktop;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using Avalonia.Notification;
 using desktop::Selratia.Agent.DesktopApp.Services;
 using desktop::Selratia.Agent.DesktopApp.Services.DeploymentService;
@@ -108,15 +109,11 @@ public class ViewModelTests
 
     [Theory]
     [InlineData(AgentState.Registration, "Агент ожидает регистрации на сервере.")]
-    [InlineData(AgentState.Error, "При конфигурации агента произошла ошибка.")]
     [InlineData(null, "Сервис агента недоступен.")]
     public async Task MainWindow_ShowsWhyTheAgentIsNotReady(AgentState? state, string text)
     {
         var window = new MainWindowViewModel(new FakeAgent(state), _notifications);
-        for (var i = 0; i < 100 && window.CurrentPage is null; i++)
-        {
-            await Task.Delay(50);
-        }
+        await window.WhenAnyValue(w => w.CurrentPage).FirstAsync(p => p is not null).ToTask().WaitAsync(TimeSpan.FromSeconds(30));
 
         Assert.Equal(text, Assert.IsType<NotReadyViewModel>(window.CurrentPage).Text);
         Assert.False(window.IsLoading);

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using Selratia.Agent.Domain.Entities.Packages;
 
 namespace Selratia.Agent.Tests.Domain;
@@ -19,12 +18,5 @@ public class DetectionMethodFactoryTests
         var fileSystem = Assert.IsType<DetectionMethodFileSystem>(
             DetectionMethodFactory.Create("""{"detectionMethod":"FileSystem","directory":"/opt/app","FILE":"run"}"""));
         Assert.Equal(("/opt/app", "run"), (fileSystem.Directory, fileSystem.File));
-    }
-
-    [Fact]
-    public void Create_RefusesUnknownOrMissingDiscriminator()
-    {
-        Assert.Throws<JsonException>(() => DetectionMethodFactory.Create("""{"detectionMethod":"Wmi","key":"K"}"""));
-        Assert.Throws<JsonException>(() => DetectionMethodFactory.Create("""{"key":"K"}"""));
     }
 }

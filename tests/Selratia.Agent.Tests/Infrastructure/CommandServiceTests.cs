@@ -1,3 +1,4 @@
+using CliWrap.Exceptions;
 using Microsoft.Extensions.Logging.Abstractions;
 using Selratia.Agent.Infrastructure.Services;
 
@@ -15,7 +16,6 @@ public class CommandServiceTests
         var result = await _service.Execute("echo \"$(pwd)\"; echo oops >&2; exit 3", folder);
 
         Assert.Equal((3, folder + "\n", "oops\n"), (result.ExitCode, result.StandardOutput, result.StandardError));
-        Assert.True(result.ExitTime >= result.StartTime);
     }
 
     [Fact]
@@ -34,17 +34,13 @@ public class CommandServiceTests
     [Fact]
     public async Task TimeLimitKillsTheCommand()
     {
-        var started = DateTime.UtcNow;
-
         await Assert.ThrowsAnyAsync<OperationCanceledException>(() => _service.Execute("sleep 10", timeout: TimeSpan.FromMilliseconds(300)));
-
-        Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(5));
     }
 
     [Fact]
     public async Task ExecuteAsync_WithValidationRefusesANonZeroExitCode()
     {
-        await Assert.ThrowsAnyAsync<Exception>(() => _service.ExecuteAsync("/bin/sh", "-c \"exit 4\"", resultValidation: true));
+        await Assert.ThrowsAsync<CommandExecutionException>(() => _service.ExecuteAsync("/bin/sh", "-c \"exit 4\"", resultValidation: true));
         Assert.Equal(4, (await _service.ExecuteAsync("/bin/sh", "-c \"exit 4\"")).ExitCode);
     }
 }

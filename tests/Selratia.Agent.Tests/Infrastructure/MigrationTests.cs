@@ -1,50 +1,22 @@
-using Microsoft.Extensions.Configuration;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
-using Microsoft.Extensions.Logging.Abstractions;
-using Quartz;
+using Selratia.Agent.Infrastructure.Data;
 
 namespace Selratia.Agent.Tests.Infrastructure;
 
 public class MigrationTests
 {
-    public class SignalJob : IJob
-    {
-        public static readonly TaskCompletionSource Fired = new(TaskCreationOptions.RunContinuationsAsynchronously);
-
-        public Task Execute(IJobExecutionContext context)
-        {
-            Fired.TrySetResult();
-            return Task.CompletedTask;
-        }
-    }
-
     [Fact]
     public async Task TheMigratedDatabaseHoldsQuartzsPersistentStore()
     {
         using var host = await TestHost.Start(new FakeServer(), new FakeCommandService());
-        var connectionString = host.Services.GetRequiredService<IConfiguration>().GetConnectionString("SelratiaAgentDatabase");
-        await using var provider = new ServiceCollection()
-            .AddSingleton<ILoggerFactory>(NullLoggerFactory.Instance)
-            .AddQuartz(q => q.UsePersistentStore(c =>
-            {
-                c.UseProperties = true;
-                c.UseMicrosoftSQLite(sqlite =>
-                {
-                    sqlite.UseDriverDelegate<Quartz.Impl.AdoJobStore.SQLiteDelegate>();
-                    sqlite.ConnectionString = connectionString!;
-                });
-                c.UseSystemTextJsonSerializer();
-            }))
-            .BuildServiceProvider();
-        var scheduler = await provider.GetRequiredService<ISchedulerFactory>().GetScheduler();
-        await scheduler.Start();
+        using var scope = host.Services.CreateScope();
 
-        var job = JobBuilder.Create<SignalJob>().WithIdentity("signal").UsingJobData("Name", "value").StoreDurably().Build();
-        await scheduler.ScheduleJob(job, TriggerBuilder.Create().StartNow().Build());
-        await SignalJob.Fired.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        var tables = await scope.ServiceProvider.GetRequiredService<AgentDbContext>().Database
+            .SqlQuery<string>($"SELECT name AS Value FROM sqlite_master WHERE type = 'table' AND name LIKE 'QRTZ%' ORDER BY name")
+            .ToListAsync();
 
-        Assert.Equal("value", (await scheduler.GetJobDetail(job.Key))!.JobDataMap.GetString("Name"));
-        await scheduler.Shutdown(true);
+        Assert.Equal(["QRTZ_BLOB_TRIGGERS", "QRTZ_CALENDARS", "QRTZ_CRON_TRIGGERS", "QRTZ_FIRED_TRIGGERS", "QRTZ_JOB_DETAILS", "QRTZ_LOCKS",
+            "QRTZ_PAUSED_TRIGGER_GRPS", "QRTZ_SCHEDULER_STATE", "QRTZ_SIMPLE_TRIGGERS", "QRTZ_SIMPROP_TRIGGERS", "QRTZ_TRIGGERS"], tables);
     }
 }

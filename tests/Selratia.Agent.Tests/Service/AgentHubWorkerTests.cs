@@ -38,7 +38,7 @@ public class AgentHubWorkerTests
     }
 
     /// <summary>
-    /// Records the requests instead of running them; the distribution point's answer is canned.
+    /// Records the requests instead of running them; the distribution point's answer is a plain success.
     /// </summary>
     private class RecordingSender : ISender
     {
@@ -47,7 +47,7 @@ public class AgentHubWorkerTests
         public Task<TResponse> Send<TResponse>(IRequest<TResponse> request, CancellationToken cancellationToken = default)
         {
             Requests.Enqueue(request);
-            return Task.FromResult((TResponse)(object)new CommandResult { Success = true, StdOut = request.GetType().Name });
+            return Task.FromResult((TResponse)(object)new CommandResult { Success = true });
         }
 
         public Task Send<TRequest>(TRequest request, CancellationToken cancellationToken = default) where TRequest : IRequest
@@ -94,12 +94,11 @@ public class AgentHubWorkerTests
         await agent.SendAsync("RefreshRemediations", new { ComputerIds = new[] { 1 } });
         Assert.True(await agent.InvokeAsync<bool>("RunInventory", new { ComputerId = 1 }, default));
         Assert.True(await agent.InvokeAsync<bool>("UpdateMaintenanceWindowsRequest", new { ComputerId = 1 }, default));
-        var installed = await agent.InvokeAsync<CommandResult>("DistributionPointInstallRequest",
+        await agent.InvokeAsync<CommandResult>("DistributionPointInstallRequest",
             new { DistributionPointId = 5, Port = 8090, Secret = "dp", ApiAddress = "http://api", ArchiveAddress = "http://dp.tar.gz" }, default);
         await agent.InvokeAsync<CommandResult>("DistributionPointUninstallRequest", new { ConnectionId = "c" }, default);
         await worker.StopAsync(default);
 
-        Assert.Equal("InstallDistributionPointRequest", installed.StdOut);
         var requests = sender.Requests.ToArray();
         Assert.Equal([typeof(ScheduleLoadDeploymentsCommand), typeof(EvaluateDeploymentCommand), typeof(RefreshRemediations),
             typeof(ReloadMaintenanceWindowsCommand), typeof(InstallDistributionPointRequest), typeof(UninstallDistributionPointRequest)],

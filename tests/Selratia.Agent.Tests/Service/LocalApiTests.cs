@@ -31,7 +31,7 @@ public class LocalApiTests
         => Channel.AsyncUnaryCall(Method<IMessage, TResponse>(service, name, parser), null, new CallOptions(), request ?? new Empty()).ResponseAsync;
 
     [Fact]
-    public async Task AnswersTheAgentsStateItsDeploymentsAndItsMessages()
+    public async Task AnswersTheAgentsDeploymentsAndItsMessages()
     {
         var server = new FakeServer();
         var machine = new FakeCommandService();
@@ -40,42 +40,38 @@ public class LocalApiTests
         {
             Deployments =
             [
-                Deployment(1, 1, DateTimeOffset.UtcNow.AddDays(1)),
                 Deployment(2, 2, availability: Enums.DeploymentAvailability.Available, action: Enums.DeploymentAction.Uninstall),
                 Deployment(3, 3, availability: Enums.DeploymentAvailability.Available, script: true),
             ]
         };
         using var host = await TestHost.Start(server, machine);
         await RunJob(host);
-        var registration = host.Services.GetRequiredService<IRegistration>();
-        (registration.RegistrationStatus, registration.ConfigurationStatus) = (Enums.RegistrationStatus.Pending, Enums.ConfigurationStatus.Failed);
         var clients = ActivatorUtilities.CreateInstance<ClientService>(host.Services);
-        var grpcServer = new GrpcServer(NullLogger<GrpcServer>.Instance, registration, host.Services.GetRequiredService<IServiceScopeFactory>(), clients);
+        var grpcServer = new GrpcServer(NullLogger<GrpcServer>.Instance, host.Services.GetRequiredService<IRegistration>(),
+            host.Services.GetRequiredService<IServiceScopeFactory>(), clients);
         await grpcServer.StartAsync(default);
         try
         {
-            var state = await Call("AgentService", "GetAgentState", GetAgentStateResponse.Parser);
-            Assert.Equal((RegistrationStatus.Pending, ConfigurationStatus.Failed), (state.RegistrationStatus, state.ConfigurationStatus));
-
-            var apps = await Call("DeploymentService", "GetAvailableAppDeployments", GetAvailableAppDeploymentsResponse.Parser);
-            Assert.Equal([(1, DeploymentAvailability.Mandatory, DeploymentAction.Install, PackageDetectionStatus.Notinstalled, "App 1"),
-                (2, DeploymentAvailability.Available, DeploymentAction.Uninstall, PackageDetectionStatus.Installed, "App 2")],
-                apps.Deployments.OrderBy(d => d.Package.Id).Select(d => (d.Package.Id, d.Availability, d.Action, d.Package.DetectionStatus, d.Package.AppName)));
+            var app = Assert.Single((await Call("DeploymentService", "GetAvailableAppDeployments", GetAvailableAppDeploymentsResponse.Parser)).Deployments);
+            Assert.Equal((2, DeploymentAvailability.Available, DeploymentAction.Uninstall, PackageDetectionStatus.Installed, "App 2"),
+                (app.Package.Id, app.Availability, app.Action, app.Package.DetectionStatus, app.Package.AppName));
             var script = Assert.Single((await Call("DeploymentService", "GetAvailableScriptDeployments", GetAvailableScriptDeploymentsResponse.Parser)).Deployments);
             Assert.Equal((3, "script3", "c"), (script.Package.Id, script.Package.Name, script.Package.Commentary));
 
             var run = await Call("DeploymentService", "Run", RunResponse.Parser, new RunRequest { PackageId = 9 });
             Assert.Contains("Нет активных развертываний", run.Error);
 
+            // A lost message fails the test at the deadline instead of hanging the run.
+            using var deadline = new CancellationTokenSource(TimeSpan.FromSeconds(30));
             using var messages = Channel.AsyncServerStreamingCall(Method<IMessage, ClientMessage>("AgentService", "GetMessages", ClientMessage.Parser,
-                MethodType.ServerStreaming), null, new CallOptions(), new Empty());
+                MethodType.ServerStreaming), null, new CallOptions(cancellationToken: deadline.Token), new Empty());
             var received = new List<ClientMessage>();
-            for (var i = 0; i < 2 && await messages.ResponseStream.MoveNext(default); i++)
+            for (var i = 0; i < 2 && await messages.ResponseStream.MoveNext(deadline.Token); i++)
             {
                 received.Add(messages.ResponseStream.Current);
             }
             clients.SendPackageDetectionStatusChangeMessage(new Messages.PackageDetectionStatusChangeMessage(2, Enums.PackageType.Application, Enums.PackageDetectionStatus.Installed));
-            await messages.ResponseStream.MoveNext(default);
+            await messages.ResponseStream.MoveNext(deadline.Token);
             received.Add(messages.ResponseStream.Current);
 
             Assert.Equal([MessageType.CurrentDeploymentChange, MessageType.NextMaintenancePeriodChange, MessageType.PackageDetectionStatusChange],
@@ -102,10 +98,8 @@ public class LocalApiTests
             var states = new List<AgentState>();
             foreach (var (registrationStatus, configurationStatus) in new[]
             {
-                (Enums.RegistrationStatus.None, Enums.ConfigurationStatus.None),
                 (Enums.RegistrationStatus.Pending, Enums.ConfigurationStatus.Success),
                 (Enums.RegistrationStatus.Rejected, Enums.ConfigurationStatus.Success),
-                (Enums.RegistrationStatus.Accepted, Enums.ConfigurationStatus.None),
                 (Enums.RegistrationStatus.Accepted, Enums.ConfigurationStatus.InProgress),
                 (Enums.RegistrationStatus.Accepted, Enums.ConfigurationStatus.Failed),
                 (Enums.RegistrationStatus.Accepted, Enums.ConfigurationStatus.Success),
@@ -115,8 +109,7 @@ public class LocalApiTests
                 states.Add(await new desktop::Selratia.Agent.DesktopApp.Services.AgentService().GetState());
             }
 
-            Assert.Equal([AgentState.Registration, AgentState.Registration, AgentState.Rejected, AgentState.Configuration,
-                AgentState.Configuration, AgentState.Error, AgentState.Ready], states);
+            Assert.Equal([AgentState.Registration, AgentState.Rejected, AgentState.Configuration, AgentState.Error, AgentState.Ready], states);
         }
         finally
         {

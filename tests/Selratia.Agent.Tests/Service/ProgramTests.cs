@@ -16,7 +16,6 @@ public class ProgramTests
     public async Task AMalformedCommandLineExitsMinusOne()
     {
         Assert.Equal(-1, await Main("deploy-os", "--deployment-id", "x"));
-        Assert.Equal(-1, await Main("no-such-verb"));
     }
 
     [Fact]

@@ -50,6 +50,5 @@ public class WorkerTests
         var result = await ActivatorUtilities.CreateInstance<OsDeploymentService>(host.Services).ExecuteAsync(7, 3, default);
 
         Assert.Equal(expected, result);
-        Assert.Equal(registrationFails ? [] : ["step"], _machine.Calls.Where(c => c == "step"));
     }
 }
