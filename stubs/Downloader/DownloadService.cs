@@ -32,7 +32,6 @@ namespace Downloader
 
     public enum DownloadStatus
     {
-        None,
         Running,
         Stopped,
         Completed,

@@ -8,24 +8,27 @@ namespace GrpcDotNetNamedPipes
     /// A CallInvoker that makes each call over its own connection to the Unix-domain socket at the
     /// pipe's path. A server that cannot be reached gives StatusCode.Unavailable.
     /// </summary>
-    public class NamedPipeChannel(string serverName, string pipeName) : CallInvoker
+    public class NamedPipeChannel : CallInvoker
     {
-        /// <summary>
-        /// Always this computer, "."; the socket's path alone says where the server is.
-        /// </summary>
-        public string ServerName { get; } = serverName;
+        private readonly string _pipeName;
+
+        /// <param name="serverName">Always this computer, "."; the socket's path alone says where the server is.</param>
+        public NamedPipeChannel(string serverName, string pipeName)
+        {
+            _pipeName = pipeName;
+        }
 
         private async Task<Stream> Open(string method, byte[] message, CancellationToken cancellationToken)
         {
             var socket = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
             try
             {
-                await socket.ConnectAsync(new UnixDomainSocketEndPoint(pipeName), cancellationToken);
+                await socket.ConnectAsync(new UnixDomainSocketEndPoint(_pipeName), cancellationToken);
             }
             catch (SocketException ex)
             {
                 socket.Dispose();
-                throw new RpcException(new Status(StatusCode.Unavailable, $"Нет связи с {pipeName}: {ex.Message}", ex));
+                throw new RpcException(new Status(StatusCode.Unavailable, $"Нет связи с {_pipeName}: {ex.Message}", ex));
             }
             var stream = new NetworkStream(socket, ownsSocket: true);
             await Frames.Write(stream, Frames.Request, Frames.RequestPayload(method, message), cancellationToken);

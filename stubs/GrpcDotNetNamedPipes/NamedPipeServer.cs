@@ -8,7 +8,7 @@ namespace GrpcDotNetNamedPipes
     /// Serves the bound services on a Unix-domain socket at the pipe's path, which any local user
     /// may open.
     /// </summary>
-    public class NamedPipeServer(string pipeName) : IDisposable
+    public class NamedPipeServer(string pipeName)
     {
         private delegate Task Handler(Stream stream, byte[] request, CancellationToken cancellationToken);
 
@@ -34,8 +34,6 @@ namespace GrpcDotNetNamedPipes
             _listener?.Dispose();
             File.Delete(pipeName);
         }
-
-        public void Dispose() => Kill();
 
         private async Task Accept()
         {

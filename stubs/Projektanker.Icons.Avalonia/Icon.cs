@@ -51,12 +51,6 @@ namespace Projektanker.Icons.Avalonia
             set => SetValue(FontSizeProperty, value);
         }
 
-        public IBrush? Foreground
-        {
-            get => GetValue(ForegroundProperty);
-            set => SetValue(ForegroundProperty, value);
-        }
-
         protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)
         {
             base.OnPropertyChanged(change);
@@ -71,7 +65,7 @@ namespace Projektanker.Icons.Avalonia
             _path.Data = Geometry.Parse(Value is not null && Glyphs.TryGetValue(Value, out var glyph)
                 ? glyph
                 : "M4,12 A8,8 0 1 1 20,12 A8,8 0 1 1 4,12 Z");
-            _path.Fill = Foreground;
+            _path.Fill = GetValue(ForegroundProperty);
             Width = Height = FontSize;
         }
     }
@@ -94,8 +88,6 @@ namespace Projektanker.Icons.Avalonia
                 }
             }));
         }
-
-        public static string? GetIcon(ContentControl control) => control.GetValue(IconProperty);
 
         public static void SetIcon(ContentControl control, string? value) => control.SetValue(IconProperty, value);
     }

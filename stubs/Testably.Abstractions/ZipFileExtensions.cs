@@ -1,4 +1,5 @@
-// Stand-in for Testably.Abstractions (not served by NuGet): IFileSystem.ZipFile() as InstallerService calls it.
+// Stand-in for Testably.Abstractions (not served by NuGet): IFileSystem.ZipFile() as InstallerService calls it, and
+// IDirectoryInfo.File(...) and IFileInfo.WriteAllTextAsync as the scripts cache calls them.
 using System.IO.Abstractions;
 using System.IO.Compression;
 
