@@ -41,7 +41,7 @@ public partial class App : Application
         locator.RegisterLazySingleton<INotificationMessageManager>(() => new NotificationMessageManager());
         locator.RegisterLazySingleton(() => new MainWindowViewModel(
             Locator.Current.GetService<IAgentService>()!, Locator.Current.GetService<INotificationMessageManager>()!));
-        // Pages are made anew each time they are shown: they dispose of their commands when they go.
+        // Pages are made anew each time they are shown.
         locator.Register(() => new AvailableAppDeploymentsViewModel(Locator.Current.GetService<IDeploymentService>()!,
             Locator.Current.GetService<INotificationMessageManager>()!, Locator.Current.GetService<MainWindowViewModel>()!));
         locator.Register(() => new AvailableScriptDeploymentsViewModel(Locator.Current.GetService<IDeploymentService>()!,

@@ -191,8 +191,11 @@ public partial class DeploymentsScheduler
                     }
                     // Wake on whichever comes first: the nearest deadline or window start, a
                     // reload request, an on-demand request, or a change of the maintenance period.
-                    // A delay of InfiniteTimeSpan waits only for the other three.
-                    var completedTask = await Task.WhenAny(Task.Delay(timeSpan, stoppingToken), DeploymentsChangedTask, availableDeploymentRunningTask, maintenancePeriodTask);
+                    // A delay of InfiniteTimeSpan waits only for the other three. The delay is
+                    // cancelled once the wait is over, so no abandoned delay stays registered.
+                    using var delayCancellation = CancellationTokenSource.CreateLinkedTokenSource(stoppingToken);
+                    var completedTask = await Task.WhenAny(Task.Delay(timeSpan, delayCancellation.Token), DeploymentsChangedTask, availableDeploymentRunningTask, maintenancePeriodTask);
+                    delayCancellation.Cancel();
 
                     if (completedTask == DeploymentsChangedTask)
                     {

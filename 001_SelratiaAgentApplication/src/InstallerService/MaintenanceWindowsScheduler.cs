@@ -147,9 +147,8 @@ public record MaintenanceWindow(
     public MaintenancePeriod GetNextPeriod(DateTimeOffset from)
     {
         var timeZone = IsGMT ? TimeZoneInfo.Utc : TimeZoneInfo.Local;
-        // Only the base UTC offset is used, so daylight-saving shifts are ignored for the start
-        // date.
-        var begin = new DateTimeOffset(EffectiveDate.ToDateTime(Start), timeZone.BaseUtcOffset);
+        // The offset is the one in force on the start date, so daylight-saving time is kept.
+        var begin = new DateTimeOffset(EffectiveDate.ToDateTime(Start), timeZone.GetUtcOffset(EffectiveDate.ToDateTime(Start)));
         if (RecurrenceRule == null)
         {
             var end = begin.AddMinutes(DurationMin);

@@ -60,9 +60,8 @@ public class LoadDeploymentsJob : IJob
                 _logger.LogDebug("В развертываниях есть изменения.");
 
                 // Captured before the save, because SaveChangesAsync resets the modified state.
-                // The filter keeps only entities whose Id is 0.
                 Domain.Entities.Package[] detectionStatusChanges = _dbContext
-                    .GetChangedEntities<Domain.Entities.Package>(e => e.Property(p => p.DetectionStatus).IsModified && e.Entity.Id == 0)
+                    .GetChangedEntities<Domain.Entities.Package>(e => e.Property(p => p.DetectionStatus).IsModified && e.Entity.Id != 0)
                     .ToArray();
 
                 await _dbContext.SaveChangesAsync(ct);

@@ -75,7 +75,10 @@ public class RemediationsScheduler : IRemediationsScheduler, IAsyncInitializatio
         switch (d.ScheduleType)
         {
             case RemediationScheduleType.RunOnce:
-                t = t.StartAt(MakeStartTime(d));
+                // A start missed by more than the misfire threshold is dropped, so a refresh or
+                // restart after the run does not run it again.
+                t = t.StartAt(MakeStartTime(d))
+                    .WithSimpleSchedule(b => b.WithMisfireHandlingInstructionNextWithRemainingCount());
                 break;
             case RemediationScheduleType.Calendar:
                 // Calendar deployments need a cron expression. A null one throws and aborts the

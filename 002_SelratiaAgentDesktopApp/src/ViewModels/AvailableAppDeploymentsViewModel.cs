@@ -47,9 +47,10 @@ public class AvailableAppDeploymentsViewModel : ViewModelBase, IActivatableViewM
         UninstallCommand = ReactiveCommand.CreateFromTask<AppPackageVM>(Uninstall, isEnabled);
 
         // IsBusy stays true while any of the three commands is executing.
-        Observable.Merge(RefreshCommand.IsExecuting,
+        Observable.CombineLatest(RefreshCommand.IsExecuting,
                 InstallCommand.IsExecuting,
-                UninstallCommand.IsExecuting)
+                UninstallCommand.IsExecuting,
+                (refreshing, installing, uninstalling) => refreshing || installing || uninstalling)
             .ToPropertyEx(this, x => x.IsBusy);
 
         _confirm = new Interaction<string, bool>();
@@ -83,13 +84,11 @@ public class AvailableAppDeploymentsViewModel : ViewModelBase, IActivatableViewM
             // The list is reloaded on every activation, not only on the first.
             RefreshCommand.Execute().Subscribe();
 
-            // This runs on deactivation. It cancels the token source and disposes both action
-            // commands.
+            // This runs on deactivation. It cancels the token source; both action commands stay
+            // usable for the next activation.
             System.Reactive.Disposables.Disposable.Create(() =>
             {
                 _cts.Cancel();
-                InstallCommand.Dispose();
-                UninstallCommand.Dispose();
             }).DisposeWith(disposables);
         });
     }

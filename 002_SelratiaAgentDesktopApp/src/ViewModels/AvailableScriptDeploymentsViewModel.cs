@@ -28,7 +28,7 @@ public class AvailableScriptDeploymentsViewModel : ViewModelBase
         Refresh = ReactiveCommand.CreateFromTask(Load);
         Execute = ReactiveCommand.CreateFromTask<ScriptPackageVM>(Run,
             mainWindowViewModel.DeploymentRunning.Select(running => !running).ObserveOn(RxApp.MainThreadScheduler));
-        Observable.Merge(Refresh.IsExecuting, Execute.IsExecuting)
+        Observable.CombineLatest(Refresh.IsExecuting, Execute.IsExecuting, (loading, running) => loading || running)
             .ToPropertyEx(this, x => x.IsBusy);
 
         Refresh.Execute().Subscribe();

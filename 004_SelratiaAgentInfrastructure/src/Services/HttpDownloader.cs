@@ -29,9 +29,9 @@ public class HttpDownloader: IDownloader
              _downloadService.DownloadStarted += OnDownloadStarted;
 
             var file =new FileInfo(destFileName);
-            // Progress is kept as "DownloadPackage" beside the destination file, so two downloads
-            // into one directory share this one progress file.
-            var packageFile = new FileInfo(Path.Combine(file.DirectoryName, "DownloadPackage"));
+            // Progress is kept beside the destination file, under its name with ".DownloadPackage"
+            // added, so each download has its own progress file.
+            var packageFile = new FileInfo(Path.Combine(file.DirectoryName, file.Name + ".DownloadPackage"));
             // Resume only when both the partial file and its saved progress exist; otherwise start
             // a fresh download to the destination.
             if(file.Exists && packageFile.Exists)
@@ -51,9 +51,10 @@ public class HttpDownloader: IDownloader
             // arrived, since otherwise a resume could not continue from it.
             if(_downloadService.IsCancelled && _downloadService.Package.IsSupportDownloadInRange && _downloadService.Package.ReceivedBytesSize > 0)
             {
-                await using(var packageStream = File.Create(Path.Combine(file.DirectoryName, "DownloadPackage")))
+                // The token is already cancelled here, so the progress is written without it.
+                await using(var packageStream = File.Create(packageFile.FullName))
                 {
-                    await JsonSerializer.SerializeAsync(packageStream, _downloadService.Package, cancellationToken: cancellationToken);
+                    await JsonSerializer.SerializeAsync(packageStream, _downloadService.Package);
                 }
             }
 
@@ -64,8 +65,8 @@ public class HttpDownloader: IDownloader
             else
             {
                 // The error comes from the completion handler; any status other than Completed is
-                // rethrown here.
-                throw _exception;
+                // rethrown here, and a cancelled download, which has no error, throws as cancelled.
+                throw _exception ?? new OperationCanceledException(cancellationToken);
             }
         }
     }

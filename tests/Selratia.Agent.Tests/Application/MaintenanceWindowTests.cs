@@ -29,6 +29,29 @@ public class MaintenanceWindowTests
         Assert.Equal(new DateTimeOffset(2026, 12, 1, 22, 0, 0, TimeSpan.Zero), window.GetNextPeriod(Day.AddMonths(-2))!.Begin);
     }
 
+    [Collection(nameof(LocalTimeZone))]
+    public class InLocalTime
+    {
+        [Fact]
+        public void GetNextPeriod_TakesTheOffsetInForceOnItsDate()
+        {
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                // Berlin keeps summer time (+02:00) in July, though its base offset is +01:00.
+                var window = new MaintenanceWindow(new DateOnly(2027, 7, 1), new TimeOnly(10, 0), 60, false, null);
+                Assert.Equal(new DateTimeOffset(2027, 7, 1, 8, 0, 0, TimeSpan.Zero), window.GetNextPeriod(Day)!.Begin);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+    }
+
     [Theory]
     [InlineData(-30, 60, -10, 120, -10, 110)]   // both begun: the one ending last
     [InlineData(30, 60, 90, 60, 30, 90)]        // none begun: the earliest
@@ -57,3 +80,9 @@ public class MaintenanceWindowTests
         Assert.Equal(expectedEnd, (period.End - now).TotalMinutes, 0.02);
     }
 }
+
+/// <summary>
+/// Tests that change the process's local time zone run alone.
+/// </summary>
+[CollectionDefinition(nameof(LocalTimeZone), DisableParallelization = true)]
+public class LocalTimeZone;

@@ -89,7 +89,9 @@ public class ViewModelTests
     {
         var agent = new FakeAgent(AgentState.Ready) { RunAnswer = () => "Нет активных развертываний по выбранному пакету." };
         var (page, activation) = Page(agent);
-        using var _ = activation;
+        // The page is left and shown again.
+        activation.Dispose();
+        using var _ = page.Activator.Activate();
         var answer = false;
         page.Confirm.RegisterHandler(interaction => interaction.SetOutput(answer));
         var row = new AppPackageVM { Id = 7, AppName = "App 7", AppVersion = "1.0" };
@@ -105,6 +107,11 @@ public class ViewModelTests
         agent.RunAnswer = () => throw new RpcException(new Status(StatusCode.Unavailable, "down"));
         await page.InstallCommand.Execute(row);
         Assert.Equal("При установке приложения 'App 7 1.0' произошла ошибка. Сервис агента недоступен.", _shown[^1]);
+
+        // The page that came back still follows the agent's running deployment.
+        MessageBus.Current.SendMessage<Message>(new CurrentDeploymentChangeMessage(DeploymentAction.Install, PackageType.Application, "App 8"),
+            MessageType.CurrentDeploymentChange.ToString());
+        Assert.False(((System.Windows.Input.ICommand)page.InstallCommand).CanExecute(row));
     }
 
     [Theory]

@@ -14,7 +14,7 @@ public static class RpcExceptionExtensions
         StatusCode.OK,
         StatusCode.NotFound,
         StatusCode.InvalidArgument,
-        StatusCode.Internal
+        StatusCode.FailedPrecondition
     };
 
     public static bool HasRichError(this RpcException ex) => StatusCodes.Contains(ex.StatusCode);
