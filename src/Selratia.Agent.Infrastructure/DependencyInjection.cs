@@ -63,7 +63,7 @@ public static class DependencyInjection
         AddGrpcClient<Api.v1.RemediationService.RemediationServiceClient>(services);
 
         services.AddTransient<IAgentService, AgentGrpcService>();
-        services.AddTransient<IDeploymentService, DeploymentGrpcSevice>();
+        services.AddTransient<IDeploymentService, DeploymentGrpcService>();
         services.AddTransient<IPackageService, PackageGrpcService>();
         services.AddTransient<IPlatformService, PlatformGrpcService>();
         services.AddTransient<IInventoryService, InventoryGrpcService>();

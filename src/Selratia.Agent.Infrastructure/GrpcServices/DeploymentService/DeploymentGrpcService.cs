@@ -11,13 +11,13 @@ namespace Selratia.Agent.Infrastructure.GrpcServices.DeploymentService;
 /// Implements IDeploymentService over the gRPC deployment client; errors from the calls are not
 /// caught here and reach the caller.
 /// </summary>
-public class DeploymentGrpcSevice : IDeploymentService
+public class DeploymentGrpcService : IDeploymentService
 {
     private readonly Api.v1.DeploymentService.DeploymentServiceClient _client;
     private readonly ILogSerializer _logSerializer;
     private readonly IMapper _mapper;
 
-    public DeploymentGrpcSevice(Api.v1.DeploymentService.DeploymentServiceClient client, ILogSerializer logSerializer, IMapper mapper)
+    public DeploymentGrpcService(Api.v1.DeploymentService.DeploymentServiceClient client, ILogSerializer logSerializer, IMapper mapper)
     {
         _client = Ardalis.GuardClauses.Guard.Against.Null(client);
         _logSerializer = Ardalis.GuardClauses.Guard.Against.Null(logSerializer);
