@@ -11,7 +11,7 @@ using Selratia.Agent.Application.Common.Interfaces;
 using Selratia.Agent.Application.Common.Interfaces.AgentService;
 using Selratia.Agent.Application.Common.Interfaces.DeploymentService;
 using Selratia.Agent.Application.Common.Interfaces.InventoryService;
-using Selratia.Agent.Application.Common.Interfaces.MaintanenceWindowService;
+using Selratia.Agent.Application.Common.Interfaces.MaintenanceWindowService;
 using Selratia.Agent.Application.Common.Interfaces.OsDeploymentService;
 using Selratia.Agent.Application.Common.Interfaces.PackageService;
 using Selratia.Agent.Application.Common.Interfaces.PlatformService;
@@ -68,7 +68,7 @@ public static class DependencyInjection
         services.AddTransient<IPlatformService, PlatformGrpcService>();
         services.AddTransient<IInventoryService, InventoryGrpcService>();
         services.AddTransient<IMaintenanceWindowService, MaintenanceWindowGrpcService>();
-        services.AddTransient<IOsDeploymnetService, OsDeploymentGrpcService>();
+        services.AddTransient<IOsDeploymentService, OsDeploymentGrpcService>();
         services.AddTransient<IRemediationsGrpcClient, RemediationsGrpcClient>();
 
         services.AddSingleton<IDownloader, HttpDownloader>();

@@ -5,7 +5,7 @@ using Selratia.Agent.Application.Deployments.Commands.EvaluateDeployments;
 using Selratia.Agent.Application.Deployments.Commands.ScheduleLoadDeployments;
 using Selratia.Agent.Application.DistributionPoint.Commands;
 using Selratia.Agent.Application.Jobs;
-using Selratia.Agent.Application.MaintenanceWindows.Commands.ReloadmaintenanceWindows;
+using Selratia.Agent.Application.MaintenanceWindows.Commands.ReloadMaintenanceWindows;
 using Selratia.Agent.Service.Helpers;
 using Selratia.Agent.Service.Options;
 using Selratia.SignalR.Common.Constants;

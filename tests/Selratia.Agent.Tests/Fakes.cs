@@ -6,7 +6,7 @@ using Selratia.Agent.Application.Common.Interfaces.AgentService;
 using Selratia.Agent.Application.Common.Interfaces.DeploymentService;
 using Selratia.Agent.Application.Common.Interfaces.InstallerService;
 using Selratia.Agent.Application.Common.Interfaces.InventoryService;
-using Selratia.Agent.Application.Common.Interfaces.MaintanenceWindowService;
+using Selratia.Agent.Application.Common.Interfaces.MaintenanceWindowService;
 using Selratia.Agent.Application.Common.Interfaces.OsDeploymentService;
 using Selratia.Agent.Application.Common.Interfaces.PackageService;
 using Selratia.Agent.Application.Common.Interfaces.PlatformService;
@@ -63,7 +63,7 @@ public class FakeCommandService : ICommandService, IPackageDetectionService
 /// from what the test sets and recording what it is sent.
 /// </summary>
 public class FakeServer : IAgentService, IDeploymentService, IPackageService, IPlatformService, IInventoryService,
-    IMaintenanceWindowService, IOsDeploymnetService, ISecretsValuesService, IDownloader, IClientService
+    IMaintenanceWindowService, IOsDeploymentService, ISecretsValuesService, IDownloader, IClientService
 {
     public bool AcceptAtOnce { get; set; } = true;
     public int PollsBeforeAccept { get; set; }
@@ -86,7 +86,7 @@ public class FakeServer : IAgentService, IDeploymentService, IPackageService, IP
     public IServiceCollection Register(IServiceCollection services) => services
         .AddSingleton<IAgentService>(this).AddSingleton<IDeploymentService>(this).AddSingleton<IPackageService>(this)
         .AddSingleton<IPlatformService>(this).AddSingleton<IInventoryService>(this).AddSingleton<IMaintenanceWindowService>(this)
-        .AddSingleton<IOsDeploymnetService>(this).AddSingleton<ISecretsValuesService>(this)
+        .AddSingleton<IOsDeploymentService>(this).AddSingleton<ISecretsValuesService>(this)
         .AddSingleton<IDownloader>(this).AddSingleton<IClientService>(this);
 
     /// <summary>

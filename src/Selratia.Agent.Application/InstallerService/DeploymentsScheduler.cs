@@ -227,11 +227,11 @@ public partial class DeploymentsScheduler
                 // After a failure, retry after five minutes, or sooner if deployments change or a
                 // user starts one. A cancelled delay ends Process. State returns to Waiting in
                 // every case.
-                var awekeningTask = WaitAwekening();
+                var awakeningTask = WaitAwakening();
                 var retryDelay = Task.Delay(TimeSpan.FromMinutes(5), stoppingToken);
                 try
                 {
-                    var completedTask = await Task.WhenAny(retryDelay, awekeningTask);
+                    var completedTask = await Task.WhenAny(retryDelay, awakeningTask);
                     await completedTask;
                 }
                 catch
@@ -283,7 +283,7 @@ public partial class DeploymentsScheduler
     /// Completes on either a deployment change or an on-demand request, and ends the retry wait
     /// early.
     /// </summary>
-    private async Task WaitAwekening()
+    private async Task WaitAwakening()
     {
         var tcs = new TaskCompletionSource();
         EventHandler deploymentsChangedHandler = (sender, args) => tcs.SetResult();

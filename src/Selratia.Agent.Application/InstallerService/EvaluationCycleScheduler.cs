@@ -81,9 +81,9 @@ public partial class EvaluationCycleScheduler
                     break;
                 }
                 
-                while (TryDequeue(out var deplymentId))
+                while (TryDequeue(out var deploymentId))
                 {
-                    await Reevaluate(stoppingToken, deplymentId);
+                    await Reevaluate(stoppingToken, deploymentId);
                 }
             }
             catch (OperationCanceledException)

@@ -1,5 +1,5 @@
 using Ardalis.GuardClauses;
-using Selratia.Agent.Application.Common.Interfaces.MaintanenceWindowService;
+using Selratia.Agent.Application.Common.Interfaces.MaintenanceWindowService;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

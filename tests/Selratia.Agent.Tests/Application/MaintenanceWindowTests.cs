@@ -1,6 +1,6 @@
 using System.Reactive.Linq;
 using Microsoft.Extensions.DependencyInjection;
-using Selratia.Agent.Application.Common.Interfaces.MaintanenceWindowService;
+using Selratia.Agent.Application.Common.Interfaces.MaintenanceWindowService;
 using Selratia.Agent.Application.InstallerService;
 
 namespace Selratia.Agent.Tests.Application;

@@ -13,7 +13,7 @@ using Selratia.Agent.Application.Deployments.Commands.EvaluateDeployment;
 using Selratia.Agent.Application.Deployments.Commands.ScheduleLoadDeployments;
 using Selratia.Agent.Application.DistributionPoint.Commands;
 using Selratia.Agent.Application.Jobs;
-using Selratia.Agent.Application.MaintenanceWindows.Commands.ReloadmaintenanceWindows;
+using Selratia.Agent.Application.MaintenanceWindows.Commands.ReloadMaintenanceWindows;
 using Selratia.Agent.Application.Remediations;
 using ConfigurationStatus = Selratia.Agent.Domain.Enums.ConfigurationStatus;
 using Selratia.Agent.Infrastructure.Registration;

@@ -54,10 +54,10 @@ public class InstallDistributionPointHandler : IRequestHandler<InstallDistributi
                 throw new NotSupportedException($"Точка Распространения не может быть установлена на Windows.");
             }
 
-            var acrhive = "/opt/selratia/dp/dp.tar.gz";
+            var archive = "/opt/selratia/dp/dp.tar.gz";
 
             // Попробуем закачать и распоковать архив с файлами для точки распространения, если его нет.
-            if (!_fileSystem.File.Exists(acrhive))
+            if (!_fileSystem.File.Exists(archive))
             {
                 _logger.LogInformation("Запуск закачки файлов для Точки Распространения...");
 
@@ -65,7 +65,7 @@ public class InstallDistributionPointHandler : IRequestHandler<InstallDistributi
 
 
                 await _downloader.Download(request.ArchiveAddress,
-                                           acrhive,
+                                           archive,
                                            new RetryPolicy { MaxAttempts = 2, Delay = TimeSpan.FromSeconds(10) },
                                            cancellationToken);
             }
@@ -107,7 +107,7 @@ public class InstallDistributionPointHandler : IRequestHandler<InstallDistributi
             // если все ок - удаляем временный архив
             if (commandResult.Success)
             {
-                _fileSystem.File.Delete(acrhive);
+                _fileSystem.File.Delete(archive);
             }
             
             return commandResult;

@@ -52,7 +52,7 @@ public class AgentGrpcService : BaseGrpcService, IAgentService
                     Architecture = _platformOptions.Architecture.ToDto(),
                     Name = p.Name,
                     Fqdn = p.Fqdn,
-                    MacAddress = p.MacAdddress,
+                    MacAddress = p.MacAddress,
 
                     AgentDeploymentId = p.AgentDeploymentId,
                     ComputerId = p.ComputerId,
@@ -66,7 +66,7 @@ public class AgentGrpcService : BaseGrpcService, IAgentService
                     Architecture = _platformOptions.Architecture.ToDto(),
                     Name = p.Name,
                     Fqdn = p.Fqdn,
-                    MacAddress = p.MacAdddress,
+                    MacAddress = p.MacAddress,
 
                     OsDeploymentId = p.OsDeploymentId,
                     ComputerId = p.ComputerId,
@@ -80,7 +80,7 @@ public class AgentGrpcService : BaseGrpcService, IAgentService
                     Architecture = _platformOptions.Architecture.ToDto(),
                     Name = p.Name,
                     Fqdn = p.Fqdn,
-                    MacAddress = p.MacAdddress
+                    MacAddress = p.MacAddress
                 },
                 cancellationToken: cancellationToken),
         };
@@ -105,7 +105,7 @@ public class AgentGrpcService : BaseGrpcService, IAgentService
             {
                 Name = registerParams.Name,
                 Fqdn = registerParams.Fqdn,
-                MacAddress = registerParams.MacAdddress
+                MacAddress = registerParams.MacAddress
             },
             cancellationToken: cancellationToken);
         // The whole reply is logged here, unlike Register, which logs selected fields only.

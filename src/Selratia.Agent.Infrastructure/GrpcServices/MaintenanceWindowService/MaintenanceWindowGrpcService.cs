@@ -1,7 +1,7 @@
 using Ardalis.GuardClauses;
 using AutoMapper;
 using Selratia.Agent.Api.v1;
-using Selratia.Agent.Application.Common.Interfaces.MaintanenceWindowService;
+using Selratia.Agent.Application.Common.Interfaces.MaintenanceWindowService;
 using Google.Protobuf.WellKnownTypes;
 
 namespace Selratia.Agent.Infrastructure.GrpcServices.MaintenanceWindowService

@@ -1,7 +1,7 @@
 namespace Selratia.Agent.Infrastructure.GrpcServices.MaintenanceWindowService;
 
 using Api.v1;
-using Application.Common.Interfaces.MaintanenceWindowService;
+using Application.Common.Interfaces.MaintenanceWindowService;
 using AutoMapper;
 
 internal class MaintenanceWindowGrpcServiceProfile : Profile

@@ -11,7 +11,7 @@ namespace Selratia.Agent.Infrastructure.GrpcServices.OsDeploymentService
     /// gRPC adapter for deployment actions; server errors surface as exceptions from the client
     /// call.
     /// </summary>
-    public class OsDeploymentGrpcService : IOsDeploymnetService
+    public class OsDeploymentGrpcService : IOsDeploymentService
     {
         private readonly ILogger<OsDeploymentGrpcService> _logger;
         private readonly Api.v1.OsDeploymentService.OsDeploymentServiceClient _client;

@@ -34,16 +34,16 @@ public class PackageGrpcService : BaseGrpcService, IPackageService
     }
 
     /// <summary>
-    /// TUninstalCommand picks the platform command type; only Windows and Linux commands have
+    /// TUninstallCommand picks the platform command type; only Windows and Linux commands have
     /// mappings in PackageGrpcServiceProfile, so any other type fails when mapped.
     /// </summary>
-    public async Task<Result<GetUninstallationInfoResult<TUninstalCommand>>> GetUninstallationInfo<TUninstalCommand>(int packageId, CancellationToken cancellationToken = default)
-        where TUninstalCommand : UninstallCommand
+    public async Task<Result<GetUninstallationInfoResult<TUninstallCommand>>> GetUninstallationInfo<TUninstallCommand>(int packageId, CancellationToken cancellationToken = default)
+        where TUninstallCommand : UninstallCommand
     {
         var request = _client.GetUninstallationInfoAsync(
            new Api.v1.GetUninstallationInfoRequest { PackageId = packageId },
            cancellationToken: cancellationToken);
 
-        return await WrapRichError(request, rpcResult => _mapper.Map<GetUninstallationInfoResult<TUninstalCommand>>(rpcResult));
+        return await WrapRichError(request, rpcResult => _mapper.Map<GetUninstallationInfoResult<TUninstallCommand>>(rpcResult));
     }
 }

@@ -4,5 +4,5 @@ namespace Selratia.Agent.Application.Common.Interfaces.AgentService;
 /// The shared fields are passed on to RegisterParams, adding the deployment and computer IDs.
 /// </summary>
 public record RegisterAgentDeploymentParams(
-    string Name, string Fqdn, string MacAdddress, int AgentDeploymentId, int ComputerId)
-    : RegisterParams(Name, Fqdn, MacAdddress);
+    string Name, string Fqdn, string MacAddress, int AgentDeploymentId, int ComputerId)
+    : RegisterParams(Name, Fqdn, MacAddress);

@@ -4,5 +4,5 @@ namespace Selratia.Agent.Application.Common.Interfaces.AgentService;
 /// Same shape as RegisterAgentDeploymentParams but carries an OS deployment ID instead.
 /// </summary>
 public record RegisterOsDeploymentParams(
-    string Name, string Fqdn, string MacAdddress, int OsDeploymentId, int ComputerId)
-    : RegisterParams(Name, Fqdn, MacAdddress);
+    string Name, string Fqdn, string MacAddress, int OsDeploymentId, int ComputerId)
+    : RegisterParams(Name, Fqdn, MacAddress);

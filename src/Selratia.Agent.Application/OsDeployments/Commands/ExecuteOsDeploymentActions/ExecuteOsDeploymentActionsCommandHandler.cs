@@ -14,7 +14,7 @@ namespace Selratia.Agent.Application.OsDeployments.Commands.ExecuteOsDeploymentA
 public class ExecuteOsDeploymentActionsCommandHandler : IRequestHandler<ExecuteOsDeploymentActionsCommand, bool>
 {
     private readonly ILogger<ExecuteOsDeploymentActionsCommandHandler> _logger;
-    private readonly IOsDeploymnetService _osDeploymentService;
+    private readonly IOsDeploymentService _osDeploymentService;
     private readonly ICommandService _commandService;
     private readonly ISecretsValuesService _credentialsService;
     private readonly IInstallerService _installerService;
@@ -22,7 +22,7 @@ public class ExecuteOsDeploymentActionsCommandHandler : IRequestHandler<ExecuteO
 
     public ExecuteOsDeploymentActionsCommandHandler(
         ILogger<ExecuteOsDeploymentActionsCommandHandler> logger,
-        IOsDeploymnetService osDeploymentService,
+        IOsDeploymentService osDeploymentService,
         ICommandService commandService,
         ISecretsValuesService credentialsService,
         IInstallerService installerService,

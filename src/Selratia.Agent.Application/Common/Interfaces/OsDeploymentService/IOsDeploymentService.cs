@@ -3,7 +3,7 @@ namespace Selratia.Agent.Application.Common.Interfaces.OsDeploymentService;
 /// <summary>
 /// The actions of an OS deployment, its credentials hosts and the statuses sent back.
 /// </summary>
-public interface IOsDeploymnetService
+public interface IOsDeploymentService
 {
     Task<GetActionsResult> GetActions(int osDeploymentId, CancellationToken cancellationToken = default);
 

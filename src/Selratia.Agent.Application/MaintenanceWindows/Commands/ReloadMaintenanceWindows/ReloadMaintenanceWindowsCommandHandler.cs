@@ -2,7 +2,7 @@ using Ardalis.GuardClauses;
 using Selratia.Agent.Application.InstallerService;
 using MediatR;
 
-namespace Selratia.Agent.Application.MaintenanceWindows.Commands.ReloadmaintenanceWindows;
+namespace Selratia.Agent.Application.MaintenanceWindows.Commands.ReloadMaintenanceWindows;
 
 public record ReloadMaintenanceWindowsCommand : IRequest;
 

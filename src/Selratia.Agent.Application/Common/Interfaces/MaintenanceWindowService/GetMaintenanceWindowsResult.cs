@@ -1,4 +1,4 @@
-namespace Selratia.Agent.Application.Common.Interfaces.MaintanenceWindowService;
+namespace Selratia.Agent.Application.Common.Interfaces.MaintenanceWindowService;
 
 public record GetMaintenanceWindowsResult
 {

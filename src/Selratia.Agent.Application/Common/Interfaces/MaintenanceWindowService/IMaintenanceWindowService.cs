@@ -1,4 +1,4 @@
-namespace Selratia.Agent.Application.Common.Interfaces.MaintanenceWindowService;
+namespace Selratia.Agent.Application.Common.Interfaces.MaintenanceWindowService;
 
 /// <summary>
 /// The maintenance windows that apply to this computer.
