@@ -82,7 +82,7 @@ namespace Selratia.Agent.Service
 
         private async Task SendDeploymentResult(AgentDeploymentStatus status, string desc)
         {
-            // Sent through the install process's resilience pipeline. completedAt is read inside
+            // Sent through the install process's resilience pipeline. InvokedOn is read inside
             // the callback, so each attempt carries its own time.
             await _installProcess.ResiliencePipeline.ExecuteAsync(async (ct) => {
                 await _agentService.SendAgentDeploymentResult(

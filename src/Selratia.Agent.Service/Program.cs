@@ -132,10 +132,10 @@ internal class Program
                            // With UseProperties the job data map may only hold strings, which the
                            // "JobKeyName" values below satisfy.
                            c.UseProperties = true;
-                           c.UseMicrosoftSQLite(sqlLiteOptions =>
+                           c.UseMicrosoftSQLite(sqliteOptions =>
                            {
-                               sqlLiteOptions.UseDriverDelegate<Quartz.Impl.AdoJobStore.SQLiteDelegate>();
-                               sqlLiteOptions.ConnectionStringName = "SelratiaAgentDatabase";
+                               sqliteOptions.UseDriverDelegate<Quartz.Impl.AdoJobStore.SQLiteDelegate>();
+                               sqliteOptions.ConnectionStringName = "SelratiaAgentDatabase";
                            });
                            c.UseSystemTextJsonSerializer();
                        });

@@ -96,7 +96,7 @@ public partial class DeploymentsScheduler
                 // Taken before the query. OnDeploymentChanged drops notifications stamped earlier
                 // than this load, because the data they announce is already loaded.
                 _deploymentsChanged = DateTime.UtcNow;
-                var DeploymentsChangedTask = WaitDeploymentsChanged();
+                var deploymentsChangedTask = WaitDeploymentsChanged();
                 var deployments = await GetMandatoryDeployments(stoppingToken);
 
                 while (!stoppingToken.IsCancellationRequested)
@@ -154,7 +154,7 @@ public partial class DeploymentsScheduler
                             deployments.Remove(firstDeployment);
                             // A change signalled during the run means the list is stale, so
                             // reload. Otherwise plan again from the same list.
-                            if (DeploymentsChangedTask.IsCompleted)
+                            if (deploymentsChangedTask.IsCompleted)
                             {
                                 break;
                             }
@@ -194,10 +194,10 @@ public partial class DeploymentsScheduler
                     // A delay of InfiniteTimeSpan waits only for the other three. The delay is
                     // cancelled once the wait is over, so no abandoned delay stays registered.
                     using var delayCancellation = CancellationTokenSource.CreateLinkedTokenSource(stoppingToken);
-                    var completedTask = await Task.WhenAny(Task.Delay(timeSpan, delayCancellation.Token), DeploymentsChangedTask, availableDeploymentRunningTask, maintenancePeriodTask);
+                    var completedTask = await Task.WhenAny(Task.Delay(timeSpan, delayCancellation.Token), deploymentsChangedTask, availableDeploymentRunningTask, maintenancePeriodTask);
                     delayCancellation.Cancel();
 
-                    if (completedTask == DeploymentsChangedTask)
+                    if (completedTask == deploymentsChangedTask)
                     {
                         break;
                     }

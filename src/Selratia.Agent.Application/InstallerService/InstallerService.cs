@@ -416,10 +416,10 @@ public abstract class InstallerService<TInstallCommand, TUninstallCommand>
         {
             try
             {
-                var dir = GetDirectorySize(directory);
+                var directorySize = GetDirectorySize(directory);
                 directory.Delete(true);
 
-                totalFilesSize -= dir;
+                totalFilesSize -= directorySize;
                 if (maxCacheSize > totalFilesSize)
                 {
                     return;

@@ -104,9 +104,9 @@ public class RemediationsQueue : IRemediationsQueue
         return timer.Elapsed;
     }
 
-    private class Mapper : Profile
+    private class Mapping : Profile
     {
-        public Mapper()
+        public Mapping()
         {
             CreateMap<CommandResult, RunCommandResultDto>();
         }

@@ -3,7 +3,7 @@ using Avalonia.ReactiveUI;
 using Avalonia.VisualTree;
 using ReactiveUI;
 using System;
-using Anthologist = Selratia.Agent.DesktopApp.ViewModels.AvailableScriptDeploymentsViewModel;
+using Selratia.Agent.DesktopApp.ViewModels;
 namespace Selratia.Agent.DesktopApp.Views;
 
 using MsBox.Avalonia;
@@ -12,7 +12,7 @@ using MsBox.Avalonia.Enums;
 using MsBox.Avalonia.Models;
 using System.Collections.Generic;
 
-public partial class AvailableScriptDeploymentsView : ReactiveUserControl<Anthologist>
+public partial class AvailableScriptDeploymentsView : ReactiveUserControl<AvailableScriptDeploymentsViewModel>
 {
     public AvailableScriptDeploymentsView()
     {
@@ -24,7 +24,7 @@ public partial class AvailableScriptDeploymentsView : ReactiveUserControl<Anthol
             // view never stacks a second handler. ViewModel must be set before activation.
             action(ViewModel!.Confirm.RegisterHandler(async interaction =>
             {
-                var getMessageBox = MessageBoxManager
+                var messageBox = MessageBoxManager
                 .GetMessageBoxCustom(new MessageBoxCustomParams
                 {
                     ButtonDefinitions = new List<ButtonDefinition>
@@ -39,7 +39,7 @@ public partial class AvailableScriptDeploymentsView : ReactiveUserControl<Anthol
                     FontFamily = new FontFamily("avares://Avalonia.Fonts.Inter/Assets#Inter"),
                 });
 
-                var result = await getMessageBox.ShowWindowDialogAsync(this.FindAncestorOfType<Avalonia.Controls.Window>());
+                var result = await messageBox.ShowWindowDialogAsync(this.FindAncestorOfType<Avalonia.Controls.Window>());
 
                 // The result is the clicked button's name, so this string must match the "Да"
                 // definition above; any other result counts as no.

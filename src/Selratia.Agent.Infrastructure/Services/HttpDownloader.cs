@@ -23,10 +23,10 @@ public class HttpDownloader: IDownloader
         };
 
         
-        using (var _downloadService = new DownloadService(config))
+        using (var downloadService = new DownloadService(config))
         {
-             _downloadService.DownloadFileCompleted += OnDownloadFileCompleted;
-             _downloadService.DownloadStarted += OnDownloadStarted;
+             downloadService.DownloadFileCompleted += OnDownloadFileCompleted;
+             downloadService.DownloadStarted += OnDownloadStarted;
 
             var file =new FileInfo(destFileName);
             // Progress is kept beside the destination file, under its name with ".DownloadPackage"
@@ -38,27 +38,27 @@ public class HttpDownloader: IDownloader
             {
                 await using( var packageStream = packageFile.OpenRead())
                 {
-                    _downloadService.Package = await JsonSerializer.DeserializeAsync<Downloader.DownloadPackage>(packageStream, cancellationToken: cancellationToken);
+                    downloadService.Package = await JsonSerializer.DeserializeAsync<Downloader.DownloadPackage>(packageStream, cancellationToken: cancellationToken);
                 }
-                await _downloadService.DownloadFileTaskAsync(_downloadService.Package, sourceUrl, cancellationToken);
+                await downloadService.DownloadFileTaskAsync(downloadService.Package, sourceUrl, cancellationToken);
             }
             else
             {
-                await _downloadService.DownloadFileTaskAsync(sourceUrl, destFileName, cancellationToken);
+                await downloadService.DownloadFileTaskAsync(sourceUrl, destFileName, cancellationToken);
             }
             
             // Progress is saved only when the server supports range requests and some bytes
             // arrived, since otherwise a resume could not continue from it.
-            if(_downloadService.IsCancelled && _downloadService.Package.IsSupportDownloadInRange && _downloadService.Package.ReceivedBytesSize > 0)
+            if(downloadService.IsCancelled && downloadService.Package.IsSupportDownloadInRange && downloadService.Package.ReceivedBytesSize > 0)
             {
                 // The token is already cancelled here, so the progress is written without it.
                 await using(var packageStream = File.Create(packageFile.FullName))
                 {
-                    await JsonSerializer.SerializeAsync(packageStream, _downloadService.Package);
+                    await JsonSerializer.SerializeAsync(packageStream, downloadService.Package);
                 }
             }
 
-            if (_downloadService.Status == DownloadStatus.Completed)
+            if (downloadService.Status == DownloadStatus.Completed)
             {
                 packageFile.Delete();
             }

@@ -34,9 +34,9 @@ public class RemediationsGrpcClient : IRemediationsGrpcClient
     /// </summary>
     public async Task<IEnumerable<RemediationDeploymentDto>> GetDeployments(CancellationToken cancelToken = default)
     {
-        var defResult = await _client.GetRemediationDeploymentsAsync(new RemediationDeploymentsRequest(), cancellationToken: cancelToken);
+        var response = await _client.GetRemediationDeploymentsAsync(new RemediationDeploymentsRequest(), cancellationToken: cancelToken);
 
-        return _mapper.Map<IEnumerable<RemediationDeploymentDto>>(defResult.Deployments);
+        return _mapper.Map<IEnumerable<RemediationDeploymentDto>>(response.Deployments);
     }
 
     /// <summary>

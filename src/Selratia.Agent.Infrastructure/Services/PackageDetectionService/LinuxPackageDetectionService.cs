@@ -22,10 +22,10 @@ public abstract class LinuxPackageDetectionService : PackageDetectionService
     /// </summary>
     protected override Task<bool> Process(DetectionMethod detectionMethod)
     {
-        if (detectionMethod is not DetectionMethodRepository java)
+        if (detectionMethod is not DetectionMethodRepository repository)
             throw new ArgumentOutOfRangeException(nameof(detectionMethod), detectionMethod, "Недопустимый метод определения установки.");
 
-        return Detect(java);
+        return Detect(repository);
     }
 }
 

@@ -10,12 +10,12 @@ namespace Selratia.Agent.Application.Deployments.Queries.GetAvailableAppDeployme
 
 public record GetAvailableAppDeploymentsQuery : IRequest<GetAvailableAppDeploymentsQueryResponse>;
 
-public class GetAvailableDeploymentsQueryHandler : IRequestHandler<GetAvailableAppDeploymentsQuery, GetAvailableAppDeploymentsQueryResponse>
+public class GetAvailableAppDeploymentsQueryHandler : IRequestHandler<GetAvailableAppDeploymentsQuery, GetAvailableAppDeploymentsQueryResponse>
 {
     private readonly IAgentDbContext _dbContext;
     private readonly IMapper _mapper;
 
-    public GetAvailableDeploymentsQueryHandler(IAgentDbContext dbContext, IMapper mapper)
+    public GetAvailableAppDeploymentsQueryHandler(IAgentDbContext dbContext, IMapper mapper)
     {
         _dbContext = Guard.Against.Null(dbContext);
         _mapper = Guard.Against.Null(mapper);

@@ -3,4 +3,4 @@ using MediatR;
 namespace Selratia.SignalR.Contracts.Agent.Requests.Commands.Application;
 
 /// <summary>Сообщение signalr о необходимости запуска команды по ее идентификатору.</summary>
-public record RunCommand(int СommandId) : IRequest<bool>;
+public record RunCommand(int CommandId) : IRequest<bool>;
