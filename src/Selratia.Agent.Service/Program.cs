@@ -3,6 +3,7 @@ using Selratia.Agent.Infrastructure;
 using Selratia.Agent.Infrastructure.Data;
 using Selratia.Agent.Infrastructure.Registration;
 using Selratia.Agent.Service;
+using Selratia.Agent.Service.Options;
 using Selratia.Agent.Service.RunOptions;
 using CommandLine;
 using Microsoft.Extensions.DependencyInjection;
@@ -62,7 +63,7 @@ internal class Program
                                 // The parsed options are registered so AgentDeploymentWorker can
                                 // take them by injection.
                                 services.AddSingleton(opts);
-                                services.Configure<Selratia.Agent.Service.Options.AgentHubOptions>(hostContext.Configuration.GetSection("AgentHub"));
+                                services.Configure<AgentHubOptions>(hostContext.Configuration.GetSection(AgentHubOptions.Section));
                                 
                                 services.AddHostedService<GrpcServer>();
                                 services.AddHostedService<AgentDeploymentWorker>();
@@ -88,7 +89,7 @@ internal class Program
                         hostBuilder
                             .ConfigureServices((hostContext, services) =>
                             {
-                                services.Configure<Selratia.Agent.Service.Options.AgentHubOptions>(hostContext.Configuration.GetSection("AgentHub"));
+                                services.Configure<AgentHubOptions>(hostContext.Configuration.GetSection(AgentHubOptions.Section));
 
                                 services.AddHostedService<GrpcServer>();
                                 services.AddHostedService<ManualInstallWorker>();

@@ -365,8 +365,7 @@ public partial class DeploymentsScheduler
     }
 
     /// <summary>
-    /// Loads mandatory deployments, those with Availability 0, that are not completed and not past
-    /// their stop time. Each call uses its own scope, so no DbContext outlives the query.
+    /// Loads the mandatory deployments that are not completed and not past their stop time. Each call uses its own scope, so no DbContext outlives the query.
     /// </summary>
     private async Task<List<MandatoryDeployment>> GetMandatoryDeployments(CancellationToken cancellationToken)
     {
@@ -374,7 +373,7 @@ public partial class DeploymentsScheduler
         var dbContext = scope.ServiceProvider.GetRequiredService<IAgentDbContext>();
         var now = DateTime.UtcNow;
         var dbDeployments = dbContext.Deployments
-            .Where(d => d.Availability == 0
+            .Where(d => d.Availability == DeploymentAvailability.Mandatory
                 && !d.Completed
                 && (d.StopAt == null || d.StopAt > now))
             .Select(d => new MandatoryDeployment
