@@ -149,8 +149,7 @@ public partial class DeploymentsScheduler
                         {
                             // Run the overdue deployment now. The returned task replaces the
                             // waiter for on-demand requests.
-                            var taskToRun = await RunDeployment(firstDeployment, stoppingToken);
-                            availableDeploymentRunningTask = taskToRun;
+                            availableDeploymentRunningTask = await RunDeployment(firstDeployment, stoppingToken);
                             deployments.Remove(firstDeployment);
                             // A change signalled during the run means the list is stale, so
                             // reload. Otherwise plan again from the same list.
@@ -388,8 +387,7 @@ public partial class DeploymentsScheduler
                 d.DeadlineAt,
                 d.StopAt
             ));
-        var deployments = await dbDeployments.ToListAsync(cancellationToken);
-        return deployments;
+        return await dbDeployments.ToListAsync(cancellationToken);
     }
 
     /// <summary>
@@ -402,7 +400,7 @@ public partial class DeploymentsScheduler
         using var scope = _serviceScopeFactory.CreateScope();
         var dbContext = scope.ServiceProvider.GetRequiredService<IAgentDbContext>();
         var now = DateTime.UtcNow;
-        var deployment = await dbContext.Deployments
+        return await dbContext.Deployments
             .Where(d => d.PackageId == packageId
                 && d.Action == action
                 && d.StartAt < now
@@ -420,7 +418,6 @@ public partial class DeploymentsScheduler
                 d.InventoryRequired
             ))
             .FirstOrDefaultAsync();
-        return deployment;
     }
 
     public async Task<Result> RunAvailableDeployment(int packageId, DeploymentAction action)

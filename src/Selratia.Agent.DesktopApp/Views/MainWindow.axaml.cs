@@ -21,7 +21,7 @@ public partial class MainWindow : ReactiveWindow<MainWindowViewModel>
     {
         // String items are section headers; disabling their containers keeps them from being
         // selected.
-        e.Container.IsEnabled = ((Control)e.Container).DataContext is MenuItemInfo;
+        e.Container.IsEnabled = e.Container.DataContext is MenuItemInfo;
     }
 
     private void Window_Closing(object sender, WindowClosingEventArgs e)

@@ -18,9 +18,7 @@ public abstract class BaseGrpcService
     {
         try
         {
-            var rpcResult = await rpc;
-
-            return mapper(rpcResult);
+            return mapper(await rpc);
         }
         catch (RpcException richException) when (richException.HasRichError())
         {

@@ -23,9 +23,7 @@ namespace Selratia.Agent.Domain.Entities.Packages
         /// </summary>
         public static WindowsInstallCommand Create(string jsonStr)
         {
-            var result = JsonSerializer.Deserialize<WindowsInstallCommand>(jsonStr);
-
-            return result;
+            return JsonSerializer.Deserialize<WindowsInstallCommand>(jsonStr);
         }
 
 
@@ -48,9 +46,7 @@ namespace Selratia.Agent.Domain.Entities.Packages
         /// </summary>
         public static LinuxInstallCommand Create(string jsonStr)
         {
-            var result = JsonSerializer.Deserialize<LinuxInstallCommand>(jsonStr);
-
-            return result;
+            return JsonSerializer.Deserialize<LinuxInstallCommand>(jsonStr);
         }
     }
 
@@ -69,9 +65,7 @@ namespace Selratia.Agent.Domain.Entities.Packages
 
         public static WindowsUninstallCommand Create(string jsonStr)
         {
-            var result = JsonSerializer.Deserialize<WindowsUninstallCommand>(jsonStr);
-
-            return result;
+            return JsonSerializer.Deserialize<WindowsUninstallCommand>(jsonStr);
         }
     }
 

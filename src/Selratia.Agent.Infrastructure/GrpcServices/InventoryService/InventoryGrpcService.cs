@@ -44,8 +44,7 @@ namespace Selratia.Agent.Infrastructure.GrpcServices.InventoryService
                 },
                 null, null, cancellationToken);
 
-            var result = r.Available;
-            return result;
+            return r.Available;
         }
 
         /// <summary>

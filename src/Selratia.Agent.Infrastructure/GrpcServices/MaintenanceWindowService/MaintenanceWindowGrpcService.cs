@@ -31,8 +31,7 @@ namespace Selratia.Agent.Infrastructure.GrpcServices.MaintenanceWindowService
             // GetAllActive takes no parameters, so an Empty message is sent.
             var result = await _client.GetAllActiveAsync(new Empty(), null, null, cancellationToken);
 
-            var res = _mapper.Map<GetMaintenanceWindowsResult>(result);
-            return res;
+            return _mapper.Map<GetMaintenanceWindowsResult>(result);
         }
     }
 }

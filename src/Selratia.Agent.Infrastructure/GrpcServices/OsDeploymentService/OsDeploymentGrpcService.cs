@@ -40,8 +40,7 @@ namespace Selratia.Agent.Infrastructure.GrpcServices.OsDeploymentService
                 },
                 null, null, cancellationToken);
 
-            var res = _mapper.Map<GetActionsResult>(result);
-            return res;
+            return _mapper.Map<GetActionsResult>(result);
         }
         
         /// <summary>

@@ -24,11 +24,9 @@ public class LinuxDebPackageDetectionService: LinuxPackageDetectionService
 
         // Non-zero exit codes are not treated as failures, so an unknown package yields no
         // matching line and returns false.
-        var installed = await cmd.ListenAsync()
+        return await cmd.ListenAsync()
             .OfType<StandardOutputCommandEvent>()
             .AnyAsync(ce => ce.Text == $"{detectionMethod.Version}\tinstalled");
-
-        return installed;
 
     }
 

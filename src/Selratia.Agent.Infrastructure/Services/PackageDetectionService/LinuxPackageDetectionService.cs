@@ -48,11 +48,9 @@ public class LinuxRpmPackageDetectionService : LinuxPackageDetectionService
 
         // Installed only if some printed version equals the expected version exactly; an empty
         // output or a different version gives false.
-        var installed = await cmd
+        return await cmd
             .ListenAsync()
             .OfType<StandardOutputCommandEvent>()
             .AnyAsync(ce => ce.Text == detectionMethod.Version);
-
-        return installed;
     }
 }
