@@ -163,10 +163,10 @@ public partial class DeploymentsScheduler
                     }
                     if (startAt.HasValue)
                     {
-                        var t1 = startAt.Value - DateTimeOffset.UtcNow;
-                        if (timeSpan == Timeout.InfiniteTimeSpan || t1 < timeSpan)
+                        var untilStart = startAt.Value - DateTimeOffset.UtcNow;
+                        if (timeSpan == Timeout.InfiniteTimeSpan || untilStart < timeSpan)
                         {
-                            timeSpan = t1;
+                            timeSpan = untilStart;
                         }
                     }
 
