@@ -364,7 +364,8 @@ public partial class DeploymentsScheduler
     }
 
     /// <summary>
-    /// Loads the mandatory deployments that are not completed and not past their stop time. Each call uses its own scope, so no DbContext outlives the query.
+    /// Loads the mandatory deployments that are not completed and not past their stop time. Each
+    /// call uses its own scope, so no DbContext outlives the query.
     /// </summary>
     private async Task<List<MandatoryDeployment>> GetMandatoryDeployments(CancellationToken cancellationToken)
     {
